@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Xamarin.Forms;
-using Refractored.XamForms.PullToRefresh.Services;
 using Plugin.FirebasePushNotification;
 using DaltaRa.Manager;
 using DaltaRa.Structure;

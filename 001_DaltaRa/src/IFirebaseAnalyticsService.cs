@@ -18,7 +18,7 @@ namespace DaltaRa
 
         void SetAction(string name, string detalle);
 
-        void SetView(string name, string detalle);
+        void SetView(string name, string detalle = "");
 
     }
 }

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 namespace DaltaRa.Controls
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Controls/CalendarHeader.xaml")]
     public partial class CalendarHeader : DataTemplate
     {
         public CalendarHeader()

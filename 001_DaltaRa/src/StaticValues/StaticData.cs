@@ -31,6 +31,8 @@ namespace DaltaRa.StaticValues
 
 
         public static string TRANSVERSAL_API_URL = "https://autorizationcore-dev.example/api/";
+        public static string LOGIN_RUT_URL = "https://login-api.example/api/Login/LoginWithRut";
+        public static string FERIADOS_URL = "https://apis.digital.gob.cl/fl/feriados/";
 
         /// <summary>
         /// A fixed en-US culture keeps JSON numbers and dates independent of the device culture.

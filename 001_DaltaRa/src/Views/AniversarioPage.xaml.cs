@@ -4,7 +4,6 @@ using System.Net.Http;
 using DaltaRa.GraphicStructure;
 using DaltaRa.Manager;
 using DaltaRa.Structure;
-using DaltaRa.Structure.PortalBeneficios;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -158,7 +158,7 @@ namespace DaltaRa.Views
         private void UserIcon_Clicked(object sender, EventArgs e)
         {
             AppCenterManager.setEvent("Clic Perfil");
-            MessagingCenter.Send(Xamarin.Forms.Application.Current, "PushPage", new ProfilePage(usuario));
+            MessagingCenter.Send<Application, Page>(Xamarin.Forms.Application.Current, "PushPage", new ProfilePage(usuario));
         }
 
         private async void SetEventos()

@@ -92,7 +92,7 @@ namespace DaltaRa.Views
 
 		void UserIcon_Clicked(object sender, EventArgs e)
 		{
-			MessagingCenter.Send(Application.Current, "PushPage", new ProfilePage(usuario));
+			MessagingCenter.Send<Application, Page>(Application.Current, "PushPage", new ProfilePage(usuario));
 		}
 
 		private void AddContacto(Contacto contacto, Color color)

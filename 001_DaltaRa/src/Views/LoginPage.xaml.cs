@@ -91,7 +91,7 @@ namespace DaltaRa.Views
                     vdt.Add("Rut", result.rut);
                     vdt.Add("IdEmpresa", StaticData.ID_EMPRESA);
                     ProgressDialog.IsVisible = true;
-                    HttpResponseMessage response = await client.PostAsync("https://login-api.example/api/Login/LoginWithRut",
+                    HttpResponseMessage response = await client.PostAsync(StaticData.LOGIN_RUT_URL,
                     new StringContent(vdt.ToString(), Encoding.UTF8, "application/json"));
 
                     ProgressDialog.IsVisible = false;

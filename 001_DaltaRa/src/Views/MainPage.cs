@@ -117,6 +117,11 @@ namespace DaltaRa.Views
                 SelectedItem = portadaPage;
                 SelectedItem = noticiasPage;
             });
+            MessagingCenter.Subscribe<NoticiaPage>(this, "EnviarANoticiasRecientes", (sender1) =>
+            {
+                SelectedItem = portadaPage;
+                SelectedItem = noticiasPage;
+            });
 
             MessagingCenter.Subscribe<PortadaPage>(this, "EnviarAContactos", (sender1) =>
             {

@@ -49,7 +49,7 @@ namespace DaltaRa.Views
 
         async void getListaFeriados()
         {
-            var respuesta = await ServerClient.OperarMetodoGetNoAuth("https://apis.digital.gob.cl/fl/feriados/" + DateTime.Now.Year.ToString());
+            var respuesta = await ServerClient.OperarMetodoGetNoAuth(StaticData.FERIADOS_URL + DateTime.Now.Year.ToString());
             if (respuesta.statusCode == System.Net.HttpStatusCode.OK)
             {
                 FileManager.WriteListFeriados(JsonConvert.DeserializeObject<List<FechaFeriado>>(respuesta.respuesta,StaticData.JSON_SETTINGS));
@@ -100,24 +100,24 @@ namespace DaltaRa.Views
 
                         if (notificacion.funcionalidad.Equals("10") && string.IsNullOrEmpty(notificacion.link)) //Mensajes 
                         {                               
-                           MessagingCenter.Send(Application.Current, "PushPage", new PortadaMensajesPage(usuario));
+                           MessagingCenter.Send<Application, Page>(Application.Current, "PushPage", new PortadaMensajesPage(usuario));
                         }
                         if (notificacion.funcionalidad.Equals("10") && !string.IsNullOrEmpty(notificacion.link))//Mensajes link
                         {
                              AppCenterManager.setEvent("Notificación Mensaje ", int.Parse(notificacion.link));
 
-                             MessagingCenter.Send(Application.Current, "PushPage", new MensajePage(int.Parse(notificacion.link), usuario));
+                             MessagingCenter.Send<Application, Page>(Application.Current, "PushPage", new MensajePage(int.Parse(notificacion.link), usuario));
                         }
 
 
                         if (notificacion.funcionalidad.Equals("20") && !string.IsNullOrEmpty(notificacion.link)) //Noticias
                         {                                
                             AppCenterManager.setEvent("Notificación Noticia ", int.Parse(notificacion.link));
-                            MessagingCenter.Send(Application.Current, "PushPage", new NoticiaPage(int.Parse(notificacion.link), usuario));
+                            MessagingCenter.Send<Application, Page>(Application.Current, "PushPage", new NoticiaPage(int.Parse(notificacion.link), usuario));
                         }
                         if (notificacion.funcionalidad.Equals("30") && !string.IsNullOrEmpty(notificacion.link))
                         {
-                            MessagingCenter.Send(Application.Current, "PushPage", new CalendarPage(usuario, int.Parse(notificacion.link)));
+                            MessagingCenter.Send<Application, Page>(Application.Current, "PushPage", new CalendarPage(usuario, int.Parse(notificacion.link)));
                         }
 
                     }

@@ -13,8 +13,6 @@ using System.Threading.Tasks;
 using HtmlAgilityPack;
 using MediaManager;
 using MediaManager.Library;
-using MediaManager.Media;
-using MediaManager.Playback;
 using MediaManager.Player;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -273,7 +271,7 @@ namespace DaltaRa.Views
 						CrossMediaManager.Current.AutoPlay = true;
                         rotator.IsVisible = false;
 						TopVideo.IsVisible = true;
-						TopVideo.Source = Global.VideoPlayer.VideoSource.FromUri(linkPrincipal.valor);
+						TopVideo.Source = DaltaRa.FormsVideoLibrary.VideoSource.FromUri(linkPrincipal.valor);
                     }
                     if (audioLink != null)
                     {                        
@@ -427,7 +425,7 @@ namespace DaltaRa.Views
                     }
                     if (Vermas.mime.Equals("10") && !String.IsNullOrEmpty(Vermas.valor))
                     {
-                        await Navigation.PushAsync(new NoticiaPage(contenido, usuario));
+                        await Navigation.PushAsync(new NoticiaPage(int.Parse(Vermas.valor), usuario));
                     }
                     if (Vermas.mime.Equals("10") && String.IsNullOrEmpty(Vermas.valor))
                     {

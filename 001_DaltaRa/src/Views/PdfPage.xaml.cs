@@ -6,12 +6,10 @@ using Xamarin.Forms.Xaml;
 using System.IO;
 using System.Net.Http;
 using System.Net;
-using Plugin.Settings;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using DaltaRa.Structure;
 using Xamarin.Forms.Internals;
-using DaltaRa.Services;
 using Microsoft.AppCenter.Analytics;
 
 namespace DaltaRa.Views

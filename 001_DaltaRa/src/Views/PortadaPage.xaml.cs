@@ -270,7 +270,7 @@ namespace DaltaRa.Views
                        Command = new Command(() =>
                        {
                            AppCenterManager.setEvent("Clic Mensaje", widget.idcontenido);
-                           MessagingCenter.Send(Application.Current, "PushPage", new MensajePage(bottomWidget, widget,usuario));
+                           MessagingCenter.Send<Application, Page>(Application.Current, "PushPage", new MensajePage(bottomWidget, widget,usuario));
 
                        })
                    });
@@ -305,7 +305,7 @@ namespace DaltaRa.Views
                 var widget = e.Item as Widget;
                 if (widget != null)
                 {
-                    MessagingCenter.Send(Application.Current, "PushPage", new MensajePage(bottomWidget, widget, usuario));
+                    MessagingCenter.Send<Application, Page>(Application.Current, "PushPage", new MensajePage(bottomWidget, widget, usuario));
                     AppCenterManager.setEvent("Clic Mensaje", widget.idcontenido);
                 }
 
@@ -323,7 +323,7 @@ namespace DaltaRa.Views
 
             if (widget != null)
             {
-                MessagingCenter.Send(Application.Current, "PushPage", new NoticiaPage(topWidget, widget, usuario));
+                MessagingCenter.Send<Application, Page>(Application.Current, "PushPage", new NoticiaPage(topWidget, widget, usuario));
                 AppCenterManager.setEvent("Clic Noticia", widget.idcontenido);
             }
         }
@@ -340,7 +340,7 @@ namespace DaltaRa.Views
                 }
                 if (widget != null)
                 {
-                    MessagingCenter.Send(Application.Current, "PushPage", new NoticiaPage(topWidget, widget, usuario));
+                    MessagingCenter.Send<Application, Page>(Application.Current, "PushPage", new NoticiaPage(topWidget, widget, usuario));
                     AppCenterManager.setEvent("Clic Noticia", widget.idcontenido);
                 }
             }
@@ -353,7 +353,7 @@ namespace DaltaRa.Views
         private void UserIcon_Clicked(object sender, EventArgs e)
         {
             AppCenterManager.setEvent("Clic Perfil");
-            MessagingCenter.Send(Application.Current, "PushPage", new ProfilePage(usuario));
+            MessagingCenter.Send<Application, Page>(Application.Current, "PushPage", new ProfilePage(usuario));
         }
 
         private void Like_Tapped(object sender, EventArgs e)

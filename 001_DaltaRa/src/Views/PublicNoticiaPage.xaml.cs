@@ -8,7 +8,6 @@ using DaltaRa.GraphicStructure;
 using DaltaRa.Manager;
 using DaltaRa.StaticValues;
 using DaltaRa.Structure;
-using DaltaRa.Views.Documentos;
 using Syncfusion.SfRotator.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

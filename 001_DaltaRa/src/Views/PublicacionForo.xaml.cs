@@ -1,7 +1,5 @@
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using Prism.AppModel;
-using DaltaRa.ViewModels;
 using System;
 using System.Net.Http;
 using System.Net.Http.Headers;

@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using QRCoder;
 using Newtonsoft.Json;
-using DaltaRa.Services;
 using DaltaRa.Structure;
-using DaltaRa.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

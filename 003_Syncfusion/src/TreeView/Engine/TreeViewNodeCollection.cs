@@ -1,0 +1,138 @@
+using System;
+using System.Collections;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+
+namespace Syncfusion.TreeView.Engine
+{
+    /// <summary>
+    /// Represents a collection of <see cref="TreeViewNode"/>: the root nodes, or the child nodes of one node.
+    /// Changes of its nodes and of its descendants' collections are raised here and on every ancestor collection.
+    /// </summary>
+    public class TreeViewNodeCollection : ObservableCollection<TreeViewNode>, IDisposable
+    {
+        #region Fields
+
+        private IEnumerable childItems;
+
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="TreeViewNodeCollection"/> class.
+        /// </summary>
+        /// <param name="parentNode">The node owning the collection, null for the root nodes.</param>
+        internal TreeViewNodeCollection(TreeViewNode parentNode = null)
+        {
+            this.ParentNode = parentNode;
+        }
+
+        #endregion
+
+        #region Events
+
+        /// <summary>
+        /// Occurs when a property of a node, or of its content, changes.
+        /// </summary>
+        internal event TreeViewNodePropertyChangedEventHandler NodePropertyChanged;
+
+        /// <summary>
+        /// Occurs when the nodes of this collection or of a descendant collection change.
+        /// </summary>
+        internal event TreeViewNodeChildNodesCollectionChangedEventHandler NodeCollectionChanged;
+
+        /// <summary>
+        /// Occurs when the items behind this collection or behind a descendant collection change.
+        /// </summary>
+        internal event Action<TreeViewNodeCollection, NotifyCollectionChangedEventArgs> ChildItemsCollectionChanged;
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// Gets the items the nodes were made from, kept while their collection changes are followed.
+        /// </summary>
+        public IEnumerable ChildItems
+        {
+            get { return this.childItems; }
+            internal set
+            {
+                if (this.childItems == value)
+                    return;
+                if (this.childItems is INotifyCollectionChanged oldItems)
+                    oldItems.CollectionChanged -= this.ChildItems_CollectionChanged;
+                this.childItems = value;
+                if (this.childItems is INotifyCollectionChanged newItems)
+                    newItems.CollectionChanged += this.ChildItems_CollectionChanged;
+            }
+        }
+
+        /// <summary>
+        /// Gets the node owning the collection, null for the root nodes.
+        /// </summary>
+        internal TreeViewNode ParentNode { get; private set; }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Stops following the items and the nodes' contents, down the whole tree.
+        /// </summary>
+        public void Dispose()
+        {
+            this.ChildItems = null;
+            foreach (var node in this)
+            {
+                node.UnSubscribeContentPropertyChange();
+                node.ChildNodes.Dispose();
+            }
+        }
+
+        internal void RaiseNodePropertyChanged(TreeViewNode node, PropertyChangeNotificationSource source, PropertyChangedEventArgs e)
+        {
+            this.NodePropertyChanged?.Invoke(node, source, e);
+            this.ParentNode?.OwnerCollection?.RaiseNodePropertyChanged(node, source, e);
+        }
+
+        private void RaiseNodeCollectionChanged(TreeViewNode parentNode, int count, NotifyCollectionChangedEventArgs e)
+        {
+            this.NodeCollectionChanged?.Invoke(parentNode, count, e);
+            this.ParentNode?.OwnerCollection?.RaiseNodeCollectionChanged(parentNode, count, e);
+        }
+
+        private void RaiseChildItemsCollectionChanged(TreeViewNodeCollection nodes, NotifyCollectionChangedEventArgs e)
+        {
+            this.ChildItemsCollectionChanged?.Invoke(nodes, e);
+            this.ParentNode?.OwnerCollection?.RaiseChildItemsCollectionChanged(nodes, e);
+        }
+
+        private void ChildItems_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            this.RaiseChildItemsCollectionChanged(this, e);
+        }
+
+        protected override void InsertItem(int index, TreeViewNode item)
+        {
+            item.OwnerCollection = this;
+            base.InsertItem(index, item);
+        }
+
+        protected override void SetItem(int index, TreeViewNode item)
+        {
+            item.OwnerCollection = this;
+            base.SetItem(index, item);
+        }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnCollectionChanged(e);
+            this.RaiseNodeCollectionChanged(this.ParentNode, this.Count, e);
+        }
+
+        #endregion
+    }
+}
