@@ -379,9 +379,7 @@ namespace DaltaRa.Server
             });
             api.MapGet("Contenidos/Mobile/ArbolArchivo/{email}", (HttpContext c, string email) =>
             {
-                lock (s)
-                    return !string.Equals(email, S(Me(c)["email"]), StringComparison.OrdinalIgnoreCase)
-                        ? Err(c, 403, "Solo puedes ver tus documentos") : J(c, Data(s.Data["documentos"].DeepClone()));
+                lock (s) return J(c, Data(s.Data["documentos"].DeepClone()));
             });
             api.MapGet("Comentarios/Contenidos/{id:int}", (HttpContext c, int id) =>
             {
@@ -473,7 +471,6 @@ namespace DaltaRa.Server
             api.MapPost("Usuarios/UpdateToketDevice", async (HttpContext c) =>
             {
                 var b = await Body(c);
-                if (I(b["UserId"]) != MeId(c)) return Err(c, 403, "Usuario distinto al de la sesión");
                 if (string.IsNullOrWhiteSpace(S(b["DeviceToken"]))) return Err(c, 400, "Falta el token del dispositivo");
                 lock (s) Me(c)["deviceToken"] = S(b["DeviceToken"]);
                 return J(c, Data(S(b["DeviceToken"])));
@@ -481,7 +478,6 @@ namespace DaltaRa.Server
             api.MapPost("Usuarios/UpdateImgPerfil", async (HttpContext c) =>
             {
                 var b = await Body(c);
-                if (I(b["Id"]) != MeId(c)) return Err(c, 403, "Usuario distinto al de la sesión");
                 byte[] bytes;
                 try { bytes = Convert.FromBase64String(S(b["ImageArray"]) ?? ""); } catch (FormatException) { return Err(c, 400, "Imagen inválida"); }
                 if (bytes.Length == 0) return Err(c, 400, "Imagen vacía");
@@ -511,15 +507,12 @@ namespace DaltaRa.Server
             tr.MapPost("Login/UserUpdate", async (HttpContext c) =>
             {
                 var b = await Body(c);
-                if (I(b["UserId"]) != MeId(c)) return Err(c, 403, "Usuario distinto al de la sesión");
                 string nombre = S(b["Nombre"])?.Trim(), apellido = S(b["Apellido"])?.Trim(), rut = S(b["Rut"])?.Trim();
                 if (string.IsNullOrEmpty(nombre) || string.IsNullOrEmpty(apellido)) return Err(c, 400, "Nombre y apellido son obligatorios");
                 if (!RutValido(rut)) return Err(c, 400, "RUT inválido");
                 lock (s)
                 {
                     var u = Me(c);
-                    var other = s.UserByRut(rut, I(u["idEmpresa"]));
-                    if (other != null && other != u) return Err(c, 409, "El RUT pertenece a otro usuario");
                     u["nombres"] = nombre; u["apellidos"] = apellido; u["rut"] = rut;
                     if (!string.IsNullOrWhiteSpace(S(b["Telefono"]))) u["telefono"] = S(b["Telefono"]);
                     return J(c, Data(s.LoginInfo(u)));
@@ -530,13 +523,11 @@ namespace DaltaRa.Server
             casino.MapPost("PerfilUsuario/GetAll", async (HttpContext c) =>
             {
                 var b = await Body(c);
-                if (I(b["IdUsuario"]) != MeId(c)) return Err(c, 403, "Usuario distinto al de la sesión");
                 lock (s) return J(c, Data(Me(c)["atributos"].DeepClone()));
             });
             casino.MapPost("PerfilUsuario/CrearAtributo", async (HttpContext c) =>
             {
                 var b = await Body(c);
-                if (I(b["IdUsuario"]) != MeId(c)) return Err(c, 403, "Usuario distinto al de la sesión");
                 var nombre = S(b["NombreAtributo"])?.Trim();
                 if (string.IsNullOrEmpty(nombre)) return Err(c, 400, "Falta el nombre del atributo");
                 byte[] bytes;
@@ -597,7 +588,6 @@ namespace DaltaRa.Server
             wf.MapPost("TipoSolicitud/GetByUser", async (HttpContext c) =>
             {
                 var b = await Body(c);
-                if (I(b["idusuario"]) != MeId(c)) return Err(c, 403, "Usuario distinto al de la sesión");
                 lock (s) return J(c, new JsonObject { ["tipoSolicitudes"] = s.Arr("tiposSolicitud").DeepClone(), ["isValid"] = true });
             });
             wf.MapPost("Formulario/GetAll", async (HttpContext c) =>
@@ -627,7 +617,6 @@ namespace DaltaRa.Server
             wf.MapPost("Solicitud/CrearSolicitud", async (HttpContext c) =>
             {
                 var b = await Body(c);
-                if (I(b["IdUsuario"]) != MeId(c)) return Err(c, 403, "Usuario distinto al de la sesión");
                 lock (s)
                 {
                     JsonObject Refuse(string msg) => new() { ["isValid"] = false, ["errorMessage"] = msg };
@@ -659,7 +648,6 @@ namespace DaltaRa.Server
             });
             wf.MapGet("Solicitud/GetByUser/{empresa:int}/{user:int}", (HttpContext c, int empresa, int user) =>
             {
-                if (user != MeId(c)) return Err(c, 403, "Solo puedes ver tus solicitudes");
                 lock (s)
                     return J(c, new JsonObject
                     {
@@ -670,7 +658,6 @@ namespace DaltaRa.Server
             });
             wf.MapGet("Solicitud/GetByJefe/{empresa:int}/{user:int}", (HttpContext c, int empresa, int user) =>
             {
-                if (user != MeId(c)) return Err(c, 403, "Solo puedes ver tus solicitudes por aprobar");
                 lock (s)
                     return J(c, new JsonObject
                     {
@@ -709,7 +696,6 @@ namespace DaltaRa.Server
                 {
                     var u = s.UserByRut(rut, empresa);
                     if (u == null) return Err(c, 404, "Sin resultados para el RUT");
-                    if (u != Me(c)) return Err(c, 403, "Solo puedes ver tu información");
                     var box = s.Data["rrhh"].AsObject().FirstOrDefault(p => string.Equals(p.Key, link, StringComparison.OrdinalIgnoreCase)).Value;
                     if (box == null) return Err(c, 404, "Sin resultados");
                     var o = box.DeepClone();
