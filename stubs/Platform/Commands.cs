@@ -267,7 +267,9 @@ namespace DaltaRa.Platform
                 {
                     if (!TimeSpan.TryParseExact(value, new[] { @"h\:mm", @"hh\:mm", @"h\:mm\:ss" }, CultureInfo.InvariantCulture, out var t))
                         return "not a time: '" + value + "' (HH:mm)";
+                    time.SetValue(VisualElement.IsFocusedPropertyKey, true);
                     time.Time = t;
+                    time.SetValue(VisualElement.IsFocusedPropertyKey, false);
                     return null;
                 }
                 case CheckBox check:

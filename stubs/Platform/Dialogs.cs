@@ -49,7 +49,6 @@ namespace DaltaRa.Platform
     {
         static readonly object owner = new object();
         static readonly List<Alert> pending = new List<Alert>();
-        static bool subscribed;
 
         public static Alert Current
         {
@@ -73,8 +72,6 @@ namespace DaltaRa.Platform
                 all.Clear();
                 Last = null;
             }
-            if (subscribed) return;
-            subscribed = true;
             MessagingCenter.Subscribe<Page, AlertArguments>(owner, Page.AlertSignalName, (page, a) => Add(new Alert
             {
                 Kind = AlertKind.Alert,

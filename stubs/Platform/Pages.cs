@@ -76,8 +76,21 @@ namespace DaltaRa.Platform
             {
                 Safely(() => page.IsPlatformEnabled = true);
                 if (!before.Contains(page)) Safely(page.SendAppearing);
+                if (page is INavigationPageController nav)
+                {
+                    nav.PopRequested -= Popped;
+                    nav.PopRequested += Popped;
+                }
             }
             return true;
+        }
+
+        /// <summary>A renderer's pop: the page leaves the stack when the pop has run on the main thread, not at once.</summary>
+        static void Popped(object sender, Xamarin.Forms.Internals.NavigationRequestedEventArgs e)
+        {
+            var done = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            Device.BeginInvokeOnMainThread(() => done.SetResult(true));
+            e.Task = done.Task;
         }
 
         static void Safely(Action action)
@@ -124,8 +137,8 @@ namespace DaltaRa.Platform
         public static string TabTitle(Page page)
         {
             if (!string.IsNullOrEmpty(page.Title)) return page.Title;
-            if (page is NavigationPage nav) return nav.RootPage?.Title ?? "";
-            return "";
+            if (page is NavigationPage nav && !string.IsNullOrEmpty(nav.RootPage?.Title)) return nav.RootPage.Title;
+            return Screen.Source(page.IconImageSource) ?? "";   // an untitled tab shows its icon
         }
 
         public static string Menu()

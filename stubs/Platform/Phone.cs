@@ -39,6 +39,9 @@ namespace DaltaRa.Platform
                 Device.SetFlags(new List<string>());
                 Ticker.SetDefault(new PhoneTicker());
                 DependencyService.RegisterSingleton<ISystemResourcesProvider>(new PhoneSystemResources());
+                // A fresh process: no MessagingCenter subscriber or push handler of an earlier app is left.
+                typeof(MessagingCenter).GetMethod("ClearSubscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+                ((Plugin.FirebasePushNotification.FirebasePushNotificationManager)Plugin.FirebasePushNotification.CrossFirebasePushNotification.Current).Reset();
                 Dialogs.Reset();
                 Pages.Reset();
                 HttpWatch.Start();

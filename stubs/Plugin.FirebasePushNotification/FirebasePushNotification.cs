@@ -39,6 +39,13 @@ namespace Plugin.FirebasePushNotification
 
         public void NotificationOpened(IDictionary<string, object> data)
             => OnNotificationOpened?.Invoke(this, new FirebasePushNotificationDataEventArgs(data));
+
+        /// <summary>A fresh start of the app's process: the handlers of an earlier app are gone (the device keeps its token).</summary>
+        public void Reset()
+        {
+            OnTokenRefresh = null;
+            OnNotificationReceived = OnNotificationAction = OnNotificationDeleted = OnNotificationOpened = null;
+        }
     }
 
     public class FirebasePushNotificationDataEventArgs : EventArgs

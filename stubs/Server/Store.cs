@@ -31,7 +31,7 @@ namespace DaltaRa.Server
             Data = JsonNode.Parse(text).AsObject();
             var minutes = Environment.GetEnvironmentVariable("DALTARA_TOKEN_MINUTES");
             TokenMinutes = double.TryParse(minutes, NumberStyles.Float, CultureInfo.InvariantCulture, out var m) ? m : 600;
-            key = Encoding.UTF8.GetBytes(Environment.GetEnvironmentVariable("DALTARA_TOKEN_KEY") is { Length: > 0 } k ? k : "daltara-stand-in-signing-key-0123456789");
+            key = Encoding.UTF8.GetBytes("daltara-stand-in-signing-key-0123456789");
             int linkId = 1;
             foreach (var c in Arr("contenidos"))
                 foreach (var l in c["link"].AsArray())

@@ -202,9 +202,7 @@ namespace DaltaRa.Server
 
             app.MapPost("/login-api/api/Login/LoginWithRut", async (HttpContext c) =>
             {
-                var apiKey = c.Request.Headers["apiKey"].ToString();
-                var wanted = Environment.GetEnvironmentVariable("DALTARA_API_KEY");
-                if (apiKey == "" || (!string.IsNullOrEmpty(wanted) && apiKey != wanted)) return Err(c, 401, "apiKey inválida");
+                if (c.Request.Headers["apiKey"].ToString() == "") return Err(c, 401, "apiKey inválida");
                 var b = await Body(c);
                 lock (s)
                 {

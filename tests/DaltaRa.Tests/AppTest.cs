@@ -43,6 +43,7 @@ namespace DaltaRa.Tests
         /// <summary>Starts the app; introDone skips the introduction, userId leaves that user's session stored.</summary>
         protected string Start(int? userId = null, bool introDone = true)
         {
+            Phone.Init();
             DependencyService.Register<ISaveAndLoad, SaveAndLoad>();
             if (introDone)
                 FileManager.SetIntroduccionOk();

@@ -16,5 +16,22 @@ namespace DaltaRa.Tests
             Assert.True(FileManager.IntroduccionOk());
             Assert.Contains("Noticias Recientes", screen);
         }
+
+        [Fact]
+        public void Public_area_lists_public_news_opens_an_external_menu_link_in_the_web_view_and_a_news_item()
+        {
+            string screen = Start();
+            Assert.Contains("Inauguramos el nuevo edificio institucional", screen);
+            Assert.DoesNotContain("Semana de la vida sana", screen);
+            Do("menu");
+            screen = Do("tap Sitio web");
+            Assert.Contains("PAGE Sitio web", screen);
+            Assert.Contains("files/sitio_web.html", screen);
+            Do("back");
+            screen = Do("tap #2");
+            Assert.Contains("NAV Noticias Recientes > Noticia", screen);
+            Assert.Contains("08:30 - ", screen);
+            Assert.Contains("Vacúnate en el policlínico sin salir del trabajo.", screen);
+        }
     }
 }

@@ -19,9 +19,14 @@ namespace DaltaRa.Converters
 
         public static List<FlexContent> ToLabels(HtmlNode node, Color color)
         {
-            var runs = new List<FlexContent> { new FlexContent() };
+            var runs = new List<FlexContent> { Run(false) };
             Agregar(node, color, FontAttributes.None, null, false, runs);
             return runs.Where(r => r.Words.Count > 0).ToList();
+        }
+
+        private static FlexContent Run(bool enCita)
+        {
+            return new FlexContent { inBlockQuote = enCita, Direction = FlexDirection.Row };
         }
 
         private static void Agregar(HtmlNode node, Color color, FontAttributes atributos, string href, bool enCita, List<FlexContent> runs)
@@ -52,11 +57,11 @@ namespace DaltaRa.Converters
                 href = node.GetAttributeValue("href", null);
 
             if (bloque)
-                runs.Add(new FlexContent { inBlockQuote = cita });
+                runs.Add(Run(cita));
             foreach (var hijo in node.ChildNodes)
                 Agregar(hijo, color, atributos, href, cita, runs);
             if (bloque)
-                runs.Add(new FlexContent { inBlockQuote = enCita });
+                runs.Add(Run(enCita));
         }
     }
 }

@@ -12,9 +12,11 @@ namespace DaltaRa.Converters
     /// </summary>
     public class LinkImagenValueConverter : IValueConverter
     {
+        protected virtual int TipoLinkMostrado => TipoLink.IMAGEN;
+
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (value as List<Link>)?.Find(l => l.idTipoLink == TipoLink.IMAGEN)?.valor;
+            return (value as List<Link>)?.Find(l => l.idTipoLink == TipoLinkMostrado)?.valor;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

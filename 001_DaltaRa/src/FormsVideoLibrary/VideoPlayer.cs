@@ -67,5 +67,11 @@ namespace DaltaRa.FormsVideoLibrary
         {
             get { return Duration - Position; }
         }
+
+        /// <summary>What a screen without a video renderer shows of the player: its source's URI.</summary>
+        public override string ToString()
+        {
+            return "VIDEO " + (Source as UriVideoSource)?.Uri;
+        }
     }
 }

@@ -223,7 +223,7 @@ namespace DaltaRa.Views
         {
             try
             {
-                RespuestaServer resultado = await ServerClient.OperarMetodoGet(StaticData.API_URL + "Eventos/Mobilev2/" + contenidoId + "/" + (calendar.SelectedDate != DateTime.MinValue ? calendar.SelectedDate.Month : DateTime.Now.Month) + "/"+DateTime.Now.Year);
+                RespuestaServer resultado = await ServerClient.OperarMetodoGet(StaticData.API_URL + "Eventos/Mobilev2/" + contenidoId + "/" + (calendar.SelectedDate != DateTime.MinValue ? calendar.SelectedDate.Month : DateTime.Now.Month) + "/"+(calendar.SelectedDate != DateTime.MinValue ? calendar.SelectedDate.Year : DateTime.Now.Year));
                 if (resultado.statusCode == System.Net.HttpStatusCode.OK)
                 {
                     return JsonConvert.DeserializeObject<RespuestaCalendarioClass>(JObject.Parse(resultado.respuesta).GetValue("data").ToString(), StaticData.JSON_SETTINGS);

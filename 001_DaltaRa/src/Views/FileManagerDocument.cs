@@ -21,17 +21,17 @@ namespace DaltaRa.Views
         public ObservableCollection<FileManagerDocument> Archivos
         {
             get { return _archivos; }
-            set { _archivos = value; RaisedOnPropertyChanged("archivos"); }
+            set { _archivos = value; RaisedOnPropertyChanged("Archivos"); }
         }
         public string Titulo
         {
             get { return _titulo; }
-            set { _titulo = value; RaisedOnPropertyChanged("nombreArchivo"); }
+            set { _titulo = value; RaisedOnPropertyChanged("Titulo"); }
         }
         public string cuerpo;
         public string Cuerpo {
             get { return cuerpo; }
-            set { cuerpo = value; RaisedOnPropertyChanged("cuerpo"); }
+            set { cuerpo = value; RaisedOnPropertyChanged("Cuerpo"); }
         }
 
         private ImageSource _icono;
@@ -39,7 +39,7 @@ namespace DaltaRa.Views
         public ImageSource Icono
         {
             get { return _icono; }
-            set { _icono = value;RaisedOnPropertyChanged("icono"); }
+            set { _icono = value;RaisedOnPropertyChanged("Icono"); }
         }
 
 

@@ -1,0 +1,68 @@
+using System.Linq;
+using DaltaRa.Platform;
+using Xunit;
+using static DaltaRa.Server.Store;
+
+namespace DaltaRa.Tests
+{
+    public class NewsJobsTests : AppTest
+    {
+        bool Likes(int idContenido, int userId) => Store.Contenido(idContenido)["likes"].AsArray().Any(l => I(l) == userId);
+
+        [Fact]
+        public void Recent_news_pages_on_the_last_row_likes_and_unlikes_and_news_by_category_lists_one_category()
+        {
+            Start(userId: 101);
+            Do("menu");
+            string lista = Do("tap Noticias");
+            Assert.Contains("#12 ", lista);
+            Assert.Contains("Aniversario institucional", lista);
+
+            Assert.Contains("#1 IMAGE " + Server.Urls.First() + "/files/noticia1.jpg | " + System.DateTime.Today.ToString("dd MMM yyyy") + " | IMAGE like | 3 |", Do("tap dislike"));
+            Assert.True(Likes(1, 101));
+            Assert.Contains("#1 IMAGE " + Server.Urls.First() + "/files/noticia1.jpg | " + System.DateTime.Today.ToString("dd MMM yyyy") + " | IMAGE dislike | 2 |", Do("tap like"));
+            Assert.False(Likes(1, 101));
+
+            Do("back");
+            Do("menu");
+            Do("tap Noticias por categoría");
+            string bienestar = Do("tap Bienestar");
+            Assert.Contains("#6 ", bienestar);
+            Assert.Contains("Aniversario institucional", bienestar);
+            Assert.DoesNotContain("Inauguramos el nuevo edificio institucional", bienestar);
+        }
+
+        [Fact]
+        public void News_item_shows_images_video_audio_pdf_comments_like_see_more_and_takes_a_new_comment()
+        {
+            Start(userId: 101);
+            string noticia = Do("tap Inauguramos el nuevo edificio institucional");
+            Assert.Contains("files/noticia1_b.jpg", noticia);
+            Assert.Contains("files/noticia1_c.jpg", Do("swipe 1"));
+            Assert.Contains("¡Excelente noticia para todos!", noticia);
+            Assert.Contains("IMAGE pause_icon", noticia);
+            Assert.Contains("IMAGE play_icon", Do("tap PlayIcon"));
+            Assert.Contains("IMAGE pause_icon", Do("tap PlayIcon"));
+
+            Assert.Contains("IMAGE like\n3\n", Do("tap dislike"));
+            Assert.True(Likes(1, 101));
+
+            Assert.Contains("PDF document: ", Do("tap Programa de la inauguración"));
+            Do("back");
+            Do("tap Ver el proyecto");
+            Assert.Equal(Server.Urls.First() + "/files/proyecto_edificio.html", Phone.OpenedUris.Last().ToString());
+
+            Do("tap Agregar comentario");
+            Assert.Contains("'send_icon' is disabled", Do("tap send_icon"));
+            Do("type ComentarioEntry Muy buena noticia");
+            string despues = Do("tap send_icon");
+            Assert.Contains("PAGE Noticia", despues);
+            Assert.Contains("Muy buena noticia", despues);
+            Assert.Contains("Muy buena noticia", Store.Contenido(1)["comentario"].ToJsonString());
+
+            Do("back");
+            Do("swipe 1");
+            Assert.Contains("VIDEO " + Server.Urls.First() + "/files/vacunacion.mp4", Do("tap Campaña de vacunación de invierno"));
+        }
+    }
+}
