@@ -309,9 +309,11 @@ namespace DaltaRa.Platform
                     .OrderBy(x => Grid.GetRow(x.c)).ThenBy(x => Grid.GetColumn(x.c)).ThenBy(x => x.i)
                     .Select(x => x.c).ToList();
             var source = BindableLayout.GetItemsSource(layout);
-            if (source != null && Count(source) > 0)
+            // An items control that shows its rows in a layout of its own (the tree view) numbers them too.
+            bool rowsPanel = layout.Parent is ContentView host && Property(host.GetType(), "ItemsSource", typeof(object)) != null;
+            if (rowsPanel || (source != null && Count(source) > 0))
             {
-                var items = source.Cast<object>().ToList();
+                var items = source?.Cast<object>().ToList() ?? new List<object>();
                 for (int i = 0; i < children.Count; i++)
                     if (children[i] is View view && view.IsVisible)
                         Row(new Target { Owner = layout, RowView = view, Element = view, Item = i < items.Count ? items[i] : view.BindingContext, Index = i }, () => Walk(view));
