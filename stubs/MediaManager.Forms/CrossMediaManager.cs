@@ -29,7 +29,7 @@ namespace MediaManager
 
         public Task<IMediaItem> Play(string uri)
         {
-            item = new MediaItem(uri);
+            item = new MediaItem();
             MediaItemChanged?.Invoke(this, EventArgs.Empty);
             SetState(MediaPlayerState.Playing);
             return Task.FromResult(item);
@@ -66,8 +66,6 @@ namespace MediaManager
 
         class MediaItem : IMediaItem
         {
-            public MediaItem(string mediaUri) => MediaUri = mediaUri;
-            public string MediaUri { get; }
         }
     }
 }

@@ -8,6 +8,5 @@ namespace MediaManager.Library
 {
     public interface IMediaItem
     {
-        string MediaUri { get; }
     }
 }

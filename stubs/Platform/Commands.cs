@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Input;
 using Plugin.FirebasePushNotification;
 using Xamarin.Forms;
@@ -47,9 +48,14 @@ namespace DaltaRa.Platform
                 if (target == null) return "no row #" + n;
                 return TapRow(target, screen);
             }
-            var found = Find(screen.Targets.Where(t => !t.IsInput || IsToggle(t.Element)), arg);
+            // `tap <text or name>@n`: the n-th of the views that match, in screen order.
+            var nth = Regex.Match(arg, @"^(.+)@(\d+)$");
+            var found = Find(screen.Targets.Where(t => !t.IsInput || IsToggle(t.Element)), nth.Success ? nth.Groups[1].Value : arg);
             if (found.Count == 0) return "nothing to tap named or showing '" + arg + "'";
-            target = found.FirstOrDefault(t => CanTap(t, screen)) ?? found[0];
+            var tappable = found.Where(t => CanTap(t, screen)).ToList();
+            if (tappable.Count == 0) tappable = found;
+            target = tappable.ElementAtOrDefault(nth.Success ? int.Parse(nth.Groups[2].Value) - 1 : 0);
+            if (target == null) return "only " + tappable.Count + " views match '" + nth.Groups[1].Value + "'";
             if (target.Row > 0) return TapRow(target, screen);
             return TapElement(target, arg, screen);
         }
@@ -203,28 +209,29 @@ namespace DaltaRa.Platform
 
         // type and pick
 
-        /// <summary>The input whose [key] or x:Name begins the argument (the longest wins), and the rest of the argument.</summary>
+        /// <summary>The input whose [key] or x:Name begins the argument (the longest wins; `key@n`: the n-th input of that key, in screen order), and the rest of the argument.</summary>
         static Target Input(string arg, Screen screen, out string value)
         {
             value = null;
-            Target best = null;
-            int bestLength = -1;
-            foreach (var t in screen.Targets.Where(t => t.IsInput))
+            var inputs = screen.Targets.Where(t => t.IsInput).ToList();
+            string best = null;
+            int bestLength = -1, nth = 1;
+            foreach (var key in inputs.SelectMany(Keys))
             {
-                foreach (var key in new[] { t.Name, t.Key, (t.Element as RadioButton)?.GroupName })
-                {
-                    if (string.IsNullOrEmpty(key) || key.Length <= bestLength) continue;
-                    if (arg.Equals(key, StringComparison.OrdinalIgnoreCase)
-                        || arg.StartsWith(key + " ", StringComparison.OrdinalIgnoreCase))
-                    {
-                        best = t;
-                        bestLength = key.Length;
-                    }
-                }
+                if (key.Length <= (best?.Length ?? -1) || !arg.StartsWith(key, StringComparison.OrdinalIgnoreCase)) continue;
+                var suffix = Regex.Match(arg.Substring(key.Length), @"^(?:@(\d+))?(?= |$)");
+                if (!suffix.Success) continue;
+                best = key;
+                bestLength = key.Length + suffix.Length;
+                nth = suffix.Groups[1].Success ? int.Parse(suffix.Groups[1].Value) : 1;
             }
-            if (best != null) value = arg.Length > bestLength ? arg.Substring(bestLength + 1) : "";
-            return best;
+            if (best == null) return null;
+            value = arg.Length > bestLength ? arg.Substring(bestLength + 1) : "";
+            return inputs.Where(t => Keys(t).Contains(best, StringComparer.OrdinalIgnoreCase)).ElementAtOrDefault(nth - 1);
         }
+
+        static IEnumerable<string> Keys(Target t)
+            => new[] { t.Name, t.Key, (t.Element as RadioButton)?.GroupName }.Where(k => !string.IsNullOrEmpty(k)).Distinct();
 
         static string Type(string arg, Screen screen)
         {
@@ -344,7 +351,7 @@ namespace DaltaRa.Platform
             switch ((value ?? "").Trim().ToLowerInvariant())
             {
                 case "": return empty;
-                case "on": case "true": case "yes": case "si": case "sí": case "1": case "x": case "checked": return true;
+                case "true": return true;
                 default: return false;
             }
         }

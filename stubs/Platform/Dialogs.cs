@@ -72,17 +72,7 @@ namespace DaltaRa.Platform
                 all.Clear();
                 Last = null;
             }
-            MessagingCenter.Subscribe<Page, AlertArguments>(owner, Page.AlertSignalName, (page, a) => Add(new Alert
-            {
-                Kind = AlertKind.Alert,
-                AlertArgs = a,
-                Page = page,
-                Title = a.Title,
-                Message = a.Message,
-                Accept = a.Accept,
-                Cancel = a.Cancel,
-                Buttons = new[] { a.Accept, a.Cancel }.Where(b => b != null).ToArray(),
-            }));
+            MessagingCenter.Subscribe<Page, AlertArguments>(owner, Page.AlertSignalName, (page, a) => Add(Dialog(AlertKind.Alert, page, a.Title, a.Message, a.Accept, a.Cancel, a, null)));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(owner, Page.ActionSheetSignalName, (page, a) => Add(new Alert
             {
                 Kind = AlertKind.ActionSheet,
@@ -94,18 +84,22 @@ namespace DaltaRa.Platform
                 Destruction = a.Destruction,
                 Buttons = (a.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { a.Destruction, a.Cancel }).Where(b => b != null).ToArray(),
             }));
-            MessagingCenter.Subscribe<Page, PromptArguments>(owner, Page.PromptSignalName, (page, a) => Add(new Alert
-            {
-                Kind = AlertKind.Prompt,
-                PromptArgs = a,
-                Page = page,
-                Title = a.Title,
-                Message = a.Message,
-                Accept = a.Accept,
-                Cancel = a.Cancel,
-                Buttons = new[] { a.Accept, a.Cancel }.Where(b => b != null).ToArray(),
-            }));
+            MessagingCenter.Subscribe<Page, PromptArguments>(owner, Page.PromptSignalName, (page, a) => Add(Dialog(AlertKind.Prompt, page, a.Title, a.Message, a.Accept, a.Cancel, null, a)));
         }
+
+        /// <summary>An alert or a prompt: a title, a message and the accept and cancel buttons.</summary>
+        static Alert Dialog(AlertKind kind, Page page, string title, string message, string accept, string cancel, AlertArguments alertArgs, PromptArguments promptArgs) => new Alert
+        {
+            Kind = kind,
+            AlertArgs = alertArgs,
+            PromptArgs = promptArgs,
+            Page = page,
+            Title = title,
+            Message = message,
+            Accept = accept,
+            Cancel = cancel,
+            Buttons = new[] { accept, cancel }.Where(b => b != null).ToArray(),
+        };
 
         static void Add(Alert alert)
         {

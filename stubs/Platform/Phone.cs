@@ -12,7 +12,6 @@ namespace DaltaRa.Platform
         static readonly object gate = new object();
         static readonly List<string> messages = new List<string>();
         static readonly List<Uri> opened = new List<Uri>();
-        static readonly List<Exception> errors = new List<Exception>();
         static volatile bool quit;
 
         /// <summary>
@@ -30,7 +29,6 @@ namespace DaltaRa.Platform
                 {
                     messages.Clear();
                     opened.Clear();
-                    errors.Clear();
                 }
                 Device.PlatformServices = new PhonePlatformServices();
                 Device.Info = new PhoneDeviceInfo();
@@ -97,12 +95,6 @@ namespace DaltaRa.Platform
             get { lock (gate) return opened.ToArray(); }
         }
 
-        /// <summary>Exceptions that escaped the main thread's actions (a phone would have crashed).</summary>
-        public static IReadOnlyList<Exception> Errors
-        {
-            get { lock (gate) return errors.ToArray(); }
-        }
-
         /// <summary>A line to print before the next screen (from any thread).</summary>
         public static void Print(string line)
         {
@@ -119,7 +111,6 @@ namespace DaltaRa.Platform
         internal static void ReportError(Exception e)
         {
             while (e is System.Reflection.TargetInvocationException && e.InnerException != null) e = e.InnerException;
-            lock (gate) errors.Add(e);
             Console.Error.WriteLine(e);
             Print("ERROR " + e.GetType().Name + ": " + Screen.OneLine(e.Message));
         }

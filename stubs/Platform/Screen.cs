@@ -175,8 +175,9 @@ namespace DaltaRa.Platform
         {
             var name = NameOf(e);
             key = name ?? key;
+            int n = Targets.Count(t => t.IsInput && t.Key == key) + 1;   // the second and later of one key print as [key@n]
             Targets.Add(new Target { Element = e, Name = name, Key = key, IsInput = true, Text = value });
-            Emit("[" + key + "] " + value);
+            Emit("[" + key + (n > 1 ? "@" + n : "") + "] " + value);
         }
 
         void Walk(Element e)
@@ -352,9 +353,9 @@ namespace DaltaRa.Platform
                 Emit(OneLine(text));
                 return;
             }
-            var toString = type.GetMethod("ToString", Type.EmptyTypes);
-            if (toString != null && toString.DeclaringType != typeof(object) && toString.DeclaringType.Assembly != typeof(Element).Assembly)
-                Emit(OneLine(e.ToString()));
+            // A video player: its source's URI.
+            if (Property(type, "Source", typeof(Element))?.GetValue(e) is Element video && Property(video.GetType(), "Uri", typeof(string))?.GetValue(video) is string uri)
+                Emit("VIDEO " + uri);
         }
 
         void ListRows(ListView list)

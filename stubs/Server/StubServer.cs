@@ -377,7 +377,12 @@ namespace DaltaRa.Server
             });
             api.MapGet("Contenidos/Mobile/ArbolArchivo/{email}", (HttpContext c, string email) =>
             {
-                lock (s) return J(c, Data(s.Data["documentos"].DeepClone()));
+                lock (s)
+                {
+                    var u = s.Objs("usuarios").FirstOrDefault(x => string.Equals(S(x["email"]), email, StringComparison.OrdinalIgnoreCase));
+                    return u == null ? Err(c, 404, "Usuario no encontrado")
+                        : J(c, Data(new JsonArray(s.Objs("documentos").Where(d => I(d["idEmpresa"]) == I(u["idEmpresa"])).Select(d => d.DeepClone()).ToArray())));
+                }
             });
             api.MapGet("Comentarios/Contenidos/{id:int}", (HttpContext c, int id) =>
             {
@@ -518,9 +523,8 @@ namespace DaltaRa.Server
             });
 
             var casino = Authed(app, "/casino/api/v1", s);
-            casino.MapPost("PerfilUsuario/GetAll", async (HttpContext c) =>
+            casino.MapPost("PerfilUsuario/GetAll", (HttpContext c) =>
             {
-                var b = await Body(c);
                 lock (s) return J(c, Data(Me(c)["atributos"].DeepClone()));
             });
             casino.MapPost("PerfilUsuario/CrearAtributo", async (HttpContext c) =>
@@ -583,9 +587,8 @@ namespace DaltaRa.Server
             });
 
             var wf = Authed(app, "/workflow/api/v1", s);
-            wf.MapPost("TipoSolicitud/GetByUser", async (HttpContext c) =>
+            wf.MapPost("TipoSolicitud/GetByUser", (HttpContext c) =>
             {
-                var b = await Body(c);
                 lock (s) return J(c, new JsonObject { ["tipoSolicitudes"] = s.Arr("tiposSolicitud").DeepClone(), ["isValid"] = true });
             });
             wf.MapPost("Formulario/GetAll", async (HttpContext c) =>

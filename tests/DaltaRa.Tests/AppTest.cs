@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using DaltaRa.Droid;
@@ -27,6 +28,8 @@ namespace DaltaRa.Tests
         protected readonly string DataFolder = Directory.CreateTempSubdirectory("daltara").FullName;
 
         protected Store Store => Server.Services.GetRequiredService<Store>();
+
+        protected bool Likes(int idContenido, int userId) => Store.Contenido(idContenido)["likes"].AsArray().Any(l => Store.I(l) == userId);
 
         protected AppTest()
         {

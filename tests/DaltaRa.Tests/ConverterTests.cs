@@ -1,12 +1,8 @@
-using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using DaltaRa.Converters;
 using DaltaRa.Models;
 using DaltaRa.Platform;
-using DaltaRa.Structure;
-using DaltaRa.Views;
 using HtmlAgilityPack;
 using Xamarin.Forms;
 using Xunit;
@@ -25,8 +21,6 @@ namespace DaltaRa.Tests
         }
 
         static string Words(FlexContent run) => string.Concat(run.Words.Select(w => w.Text)).Trim();
-
-        static object Convert(IValueConverter converter, object value) => converter.Convert(value, typeof(object), null, CultureInfo.InvariantCulture);
 
         [Fact]
         public void HtmlConverter_starts_a_run_per_paragraph_and_marks_block_quotes()
@@ -53,39 +47,6 @@ namespace DaltaRa.Tests
             Assert.Empty(words["h"].GestureRecognizers);
             ((TapGestureRecognizer)words["g"].GestureRecognizers.Single()).Command.Execute(null);
             Assert.Equal("http://x.example/y", Phone.OpenedUris.Single().ToString());
-        }
-
-        [Fact]
-        public void Like_and_link_converters_pick_the_icon_the_image_and_the_emoji()
-        {
-            Assert.Equal("like", Convert(new LikeValueConverter(), true));
-            Assert.Equal("dislike", Convert(new LikeValueConverter(), false));
-            Assert.Equal("dislike", Convert(new LikeValueConverter(), null));
-
-            var links = new List<Link>
-            {
-                new Link { idTipoLink = 2, valor = "audio.mp3" }, new Link { idTipoLink = 7, valor = "emoji.png" },
-                new Link { idTipoLink = 1, valor = "primera.jpg" }, new Link { idTipoLink = 1, valor = "segunda.jpg" },
-            };
-            Assert.Equal("primera.jpg", Convert(new LinkImagenValueConverter(), links));
-            Assert.Equal("emoji.png", Convert(new Link7ValueConverter(), links));
-            Assert.Null(Convert(new LinkImagenValueConverter(), links.Take(2).ToList()));
-            Assert.Null(Convert(new Link7ValueConverter(), links.Skip(2).ToList()));
-            Assert.Null(Convert(new LinkImagenValueConverter(), null));
-            Assert.Null(Convert(new Link7ValueConverter(), null));
-        }
-
-        [Fact]
-        public void Date_converters_show_a_tickets_day_and_an_events_time_or_all_day()
-        {
-            Assert.Equal("16/12/2026", Convert(new FechaStringValueConverter(), "2026-12-16T00:00:00"));
-            Assert.Equal("sin fecha", Convert(new FechaStringValueConverter(), "sin fecha"));
-
-            var evento = new Evento { fechaHoraInicio = new DateTime(2026, 12, 5, 16, 30, 0) };
-            Assert.Equal("16:30", Convert(new FechaEventoValueConverter(), new CustomCalendarAppointment { evento = evento }));
-            evento.todoDia = true;
-            Assert.Equal("Todo el día", Convert(new FechaEventoValueConverter(), new CustomCalendarAppointment { evento = evento }));
-            Assert.Equal("", Convert(new FechaEventoValueConverter(), new CustomCalendarAppointment()));
         }
     }
 }

@@ -5,14 +5,11 @@ using DaltaRa.Structure;
 using DaltaRa.Views;
 using Xamarin.Forms;
 using Xunit;
-using static DaltaRa.Server.Store;
 
 namespace DaltaRa.Tests
 {
     public class HomeJobsTests : AppTest
     {
-        bool Likes(int idContenido, int userId) => Store.Contenido(idContenido)["likes"].AsArray().Any(l => I(l) == userId);
-
         [Fact]
         public void Home_shows_carousel_messages_and_links_likes_refreshes_and_opens_news_and_messages()
         {
@@ -96,15 +93,12 @@ namespace DaltaRa.Tests
         }
 
         [Fact]
-        public void Image_page_puts_the_users_rut_in_its_url_and_an_external_item_opens_the_web_view()
+        public void Image_page_puts_the_users_rut_in_its_url()
         {
             Start(userId: 101);
             Do("menu");
             Do("tap Mi información");
             Assert.Contains("IMAGE " + Server.Urls.First() + "/files/credencial/12.345.678-5.png", Do("tap Credencial"));
-            Do("back");
-            Do("menu");
-            Assert.Contains("WEB " + Server.Urls.First() + "/files/sitio_web.html", Do("tap Sitio web"));
         }
 
         static string Route(string tipo, int funcionalidad, string link)

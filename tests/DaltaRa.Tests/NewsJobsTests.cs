@@ -1,14 +1,11 @@
 using System.Linq;
 using DaltaRa.Platform;
 using Xunit;
-using static DaltaRa.Server.Store;
 
 namespace DaltaRa.Tests
 {
     public class NewsJobsTests : AppTest
     {
-        bool Likes(int idContenido, int userId) => Store.Contenido(idContenido)["likes"].AsArray().Any(l => I(l) == userId);
-
         [Fact]
         public void Recent_news_pages_on_the_last_row_likes_and_unlikes_and_news_by_category_lists_one_category()
         {

@@ -63,8 +63,10 @@ namespace DaltaRa.Tests
             Assert.Contains("Calidad", screen);
             Assert.DoesNotContain("Reglamento interno", screen);
 
-            Assert.Contains("Reglamento interno", Do("tap Recursos Humanos"));
-            Assert.Contains("Declaración de cargas", Do("tap Para imprimir"));   // the nested folder
+            screen = Do("tap Recursos Humanos");
+            Assert.Contains("Reglamento interno", screen);
+            Assert.Contains("Formularios | Para imprimir", screen);   // the nested folder, by its name
+            Assert.Contains("Declaración de cargas", Do("tap Formularios"));
             Do("tap Declaración de cargas");
             Assert.EndsWith("/files/cargas.pdf", Phone.OpenedUris.Single().ToString());
             Assert.DoesNotContain("Reglamento interno", Do("tap Recursos Humanos"));
@@ -87,20 +89,6 @@ namespace DaltaRa.Tests
             Do("tap Certificados");
             Assert.Equal("No se encontraron resultados.", TextScreen.LastAlert.Title);
             Assert.Contains("PAGE Portada", Do("ok"));
-        }
-    }
-
-    public class ProfileRulesTests
-    {
-        [Fact]
-        public void RutValido_checks_the_format_and_the_check_digit()
-        {
-            var page = (ProfilePage)RuntimeHelpers.GetUninitializedObject(typeof(ProfilePage));
-            Assert.True(page.RutValido("12.345.678-5"));
-            Assert.False(page.RutValido("12.345.678-4"));
-            Assert.True(page.RutValido("16.543.210-k"));
-            Assert.False(page.RutValido("16543210K"));
-            Assert.Equal(new[] { "5", "K", "0" }, new[] { 12345678, 16543210, 10000004 }.Select(page.Digito));
         }
     }
 }

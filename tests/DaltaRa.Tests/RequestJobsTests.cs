@@ -30,27 +30,30 @@ namespace DaltaRa.Tests
             Assert.Contains("Días disponibles\n12", form);
             Assert.DoesNotContain("Nombre del reemplazo", form);
             Do("type entry 3");
-            Assert.Contains("Hasta\n[date] 2031-02-04", Do("pick date 2031-01-31"));
-            Assert.Contains("Nombre del reemplazo", Do("tap Sí"));
+            Assert.Contains("Hasta\n[date@2] 2031-02-04", Do("pick date 2031-01-31"));
+            Assert.Contains("Nombre del reemplazo\n[entry@2]", Do("tap Sí"));
+            Do("type entry@2 Bruno Rojas");
             Do("tap Enviar");
             Assert.Equal("Solicitud enviada exitosamente", TextScreen.LastAlert.Title);
             var sent = Solicitud(4)["data"];
-            Assert.Equal(("3", "31-01-2031", "04-02-2031", "Sí"), (Store.S(sent["diasSolicitados"]), Store.S(sent["desde"]), Store.S(sent["hasta"]), Store.S(sent["reemplazo"])));
+            Assert.Equal(("3", "31-01-2031", "04-02-2031", "Sí", "Bruno Rojas"),
+                (Store.S(sent["diasSolicitados"]), Store.S(sent["desde"]), Store.S(sent["hasta"]), Store.S(sent["reemplazo"]), Store.S(sent["nombreReemplazo"])));
 
             string pending = Open(100, "Solicitudes por aprobar");
             Assert.Contains("Ana Pérez Soto\nFeriado legal\n3 días\nDesde: 31-01-2031\nHasta: 04-02-2031", pending);
-            Do("tap Aprobar");
+            Do("tap Aprobar@2");
             Do("choose Confirmar");
             Assert.Equal("Solicitud aprobada con éxito", TextScreen.LastAlert.Title);
             Do("ok");
             Do("tap Rechazar");
             Do("answer Falta personal");
             Assert.Equal("Solicitud rechazada con éxito", TextScreen.LastAlert.Title);
-            Assert.Equal(("Aprobada", "Rechazada", "Falta personal"), (Store.S(Solicitud(1)["state"]), Store.S(Solicitud(3)["state"]), Store.S(Solicitud(3)["motivo"])));
+            Assert.Equal(("Rechazada", "Falta personal", "Aprobada", "Pendiente"),
+                (Store.S(Solicitud(1)["state"]), Store.S(Solicitud(1)["motivo"]), Store.S(Solicitud(3)["state"]), Store.S(Solicitud(4)["state"])));
 
             string mine = Open(101, "Mis solicitudes");
             Assert.Contains("Hasta: 04-02-2031\nEstado: Pendiente", mine);
-            Assert.Contains("Hasta: " + System.DateTime.Today.AddDays(16).ToString("dd-MM-yyyy") + "\nEstado: Aprobada", mine);
+            Assert.Contains("Hasta: " + System.DateTime.Today.AddDays(16).ToString("dd-MM-yyyy") + "\nEstado: Rechazada", mine);
         }
 
         [Fact]
@@ -67,6 +70,7 @@ namespace DaltaRa.Tests
                 Do("tap Permiso sin goce de sueldo");
                 Do("pick date 2031-01-31");
                 Do("pick time 09:15");
+                Do("pick time@2 14:00");
                 Assert.Contains("Describe el motivo", Do("tap Otro"));
                 Do("tap select_camera_icon");
                 Do("choose Galería");
@@ -74,7 +78,7 @@ namespace DaltaRa.Tests
                 Do("tap Enviar");
                 Assert.Equal("Solicitud enviada exitosamente", TextScreen.LastAlert.Title);
                 var sent = Solicitud(4)["data"];
-                Assert.Equal(("31-01-2031", "09:15:00", "13:00:00", "Otro"), (Store.S(sent["fechaPermiso"]), Store.S(sent["horaInicio"]), Store.S(sent["horaFin"]), Store.S(sent["motivo"])));
+                Assert.Equal(("31-01-2031", "09:15:00", "14:00:00", "Otro"), (Store.S(sent["fechaPermiso"]), Store.S(sent["horaInicio"]), Store.S(sent["horaFin"]), Store.S(sent["motivo"])));
                 Assert.EndsWith(".png", Store.S(sent["foto"]));
                 Assert.EndsWith(".pdf", Store.S(sent["documento"]));
                 Assert.Equal(File.ReadAllBytes(pdf), Store.Uploads.Single(u => u.Key.EndsWith(".pdf")).Value);

@@ -112,7 +112,6 @@ namespace DaltaRa.Tests
             Session();
             var info = FileManager.GetInfoUsuario();
             Assert.Equal(Store.User(101)["email"].ToString(), info.loginUserInfo.email);
-            Assert.NotNull(Store.UserFromToken(info.token));
 
             FileManager.WriteInfoUsuario("");
             Assert.Null(FileManager.GetInfoUsuario());

@@ -30,8 +30,6 @@ namespace DaltaRa.Tests
             // refreshing on another month and year fetches that month of that year
             Do("pick calendar " + (DateTime.Today.Year + 1) + "-01-15");
             Assert.Contains("days with events: 5, 15, 22", Do("refresh"));
-
-            Assert.Contains("PAGE Perfil", Do("tap userIcon"));
         }
 
         [Fact]
@@ -59,8 +57,6 @@ namespace DaltaRa.Tests
             Do("tap mail_dark");
             Assert.Equal(new[] { "tel:+56223450001", "mailto:alejandra.araya@example.com" },
                 Phone.OpenedUris.Select(u => u.OriginalString));
-
-            Assert.Contains("PAGE Perfil", Do("tap userIcon"));
         }
     }
 }

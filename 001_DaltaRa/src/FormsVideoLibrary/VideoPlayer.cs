@@ -12,9 +12,6 @@ namespace DaltaRa.FormsVideoLibrary
         public static readonly BindableProperty SourceProperty =
             BindableProperty.Create(nameof(Source), typeof(VideoSource), typeof(VideoPlayer));
 
-        public static readonly BindableProperty AutoPlayProperty =
-            BindableProperty.Create(nameof(AutoPlay), typeof(bool), typeof(VideoPlayer), true);
-
         public static readonly BindableProperty MuteProperty =
             BindableProperty.Create(nameof(Mute), typeof(bool), typeof(VideoPlayer), false);
 
@@ -31,12 +28,6 @@ namespace DaltaRa.FormsVideoLibrary
         {
             get { return (VideoSource)GetValue(SourceProperty); }
             set { SetValue(SourceProperty, value); }
-        }
-
-        public bool AutoPlay
-        {
-            get { return (bool)GetValue(AutoPlayProperty); }
-            set { SetValue(AutoPlayProperty, value); }
         }
 
         public bool Mute
@@ -66,12 +57,6 @@ namespace DaltaRa.FormsVideoLibrary
         public TimeSpan TimeToEnd
         {
             get { return Duration - Position; }
-        }
-
-        /// <summary>What a screen without a video renderer shows of the player: its source's URI.</summary>
-        public override string ToString()
-        {
-            return "VIDEO " + (Source as UriVideoSource)?.Uri;
         }
     }
 }

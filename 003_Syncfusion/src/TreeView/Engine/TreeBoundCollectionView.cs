@@ -1,6 +1,4 @@
 using System.Collections;
-using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Reflection;
 
 namespace Syncfusion.TreeView.Engine
@@ -35,7 +33,6 @@ namespace Syncfusion.TreeView.Engine
             this.RootNode = new TopLevelNode(this);
             this.Nodes.NodePropertyChanged += this.Nodes_PropertyChanged;
             this.Nodes.NodeCollectionChanged += this.Nodes_CollectionChanged;
-            this.Nodes.ChildItemsCollectionChanged += this.ChildItems_CollectionChanged;
         }
 
         #endregion
@@ -80,70 +77,6 @@ namespace Syncfusion.TreeView.Engine
             }
         }
 
-        /// <summary>
-        /// Makes the child nodes again when a content's child property is given a new collection.
-        /// </summary>
-        internal override void Nodes_PropertyChanged(TreeViewNode node, PropertyChangeNotificationSource notificationSource, PropertyChangedEventArgs e)
-        {
-            if (!this.SuspendPropertyChangeProcess && notificationSource == PropertyChangeNotificationSource.Content
-                && node.IsChildNodesPopulated && e.PropertyName == this.GetChildPropertyName(node.Content))
-            {
-                int oldCount = node.ChildNodes.Count;
-                this.RecreateNodes(node.ChildNodes, this.GetChildItems(node.Content));
-                this.ChildItemsSourceChanged(node, oldCount, node.ChildNodes.Count, e);
-            }
-            base.Nodes_PropertyChanged(node, notificationSource, e);
-        }
-
-        /// <summary>
-        /// Follows a change of the items behind a node collection (kept with the CollectionChange subscription mode).
-        /// </summary>
-        private void ChildItems_CollectionChanged(TreeViewNodeCollection nodes, NotifyCollectionChangedEventArgs e)
-        {
-            var parentNode = nodes.ParentNode;
-            int level = parentNode == null ? 0 : parentNode.Level + 1;
-            switch (e.Action)
-            {
-                case NotifyCollectionChangedAction.Add:
-                    int index = e.NewStartingIndex < 0 ? nodes.Count : e.NewStartingIndex;
-                    foreach (var item in e.NewItems)
-                        nodes.Insert(index++, this.CreateTreeNode(item, level, false, parentNode));
-                    break;
-                case NotifyCollectionChangedAction.Remove:
-                    foreach (var item in e.OldItems)
-                    {
-                        int oldIndex = e.OldStartingIndex >= 0 ? e.OldStartingIndex : IndexOfContent(nodes, item);
-                        if (oldIndex < 0 || oldIndex >= nodes.Count)
-                            continue;
-                        ReleaseNode(nodes[oldIndex]);
-                        nodes.RemoveAt(oldIndex);
-                    }
-                    break;
-                case NotifyCollectionChangedAction.Replace:
-                    for (int i = 0; i < e.NewItems.Count; i++)
-                    {
-                        int replaceIndex = e.NewStartingIndex + i;
-                        ReleaseNode(nodes[replaceIndex]);
-                        nodes[replaceIndex] = this.CreateTreeNode(e.NewItems[i], level, false, parentNode);
-                    }
-                    break;
-                case NotifyCollectionChangedAction.Move:
-                    nodes.Move(e.OldStartingIndex, e.NewStartingIndex);
-                    break;
-                case NotifyCollectionChangedAction.Reset:
-                    this.RecreateNodes(nodes, nodes.ChildItems);
-                    break;
-            }
-        }
-
-        private void RecreateNodes(TreeViewNodeCollection nodes, IEnumerable items)
-        {
-            foreach (var node in nodes)
-                ReleaseNode(node);
-            nodes.Clear();
-            this.CreateTreeNodes(items, nodes, false, nodes.ParentNode);
-        }
-
         private void PopulateAll(TreeViewNodeCollection nodes)
         {
             foreach (var node in nodes)
@@ -181,29 +114,12 @@ namespace Syncfusion.TreeView.Engine
             return value is string ? null : value as IEnumerable;
         }
 
-        private static int IndexOfContent(TreeViewNodeCollection nodes, object item)
-        {
-            for (int i = 0; i < nodes.Count; i++)
-            {
-                if (Equals(nodes[i].Content, item))
-                    return i;
-            }
-            return -1;
-        }
-
-        private static void ReleaseNode(TreeViewNode node)
-        {
-            node.UnSubscribeContentPropertyChange();
-            node.ChildNodes.Dispose();
-        }
-
         protected override void Dispose(bool isDisposing)
         {
             if (isDisposing && this.Nodes != null)
             {
                 this.Nodes.NodePropertyChanged -= this.Nodes_PropertyChanged;
                 this.Nodes.NodeCollectionChanged -= this.Nodes_CollectionChanged;
-                this.Nodes.ChildItemsCollectionChanged -= this.ChildItems_CollectionChanged;
             }
             base.Dispose(isDisposing);
         }

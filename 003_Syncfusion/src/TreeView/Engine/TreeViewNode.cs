@@ -89,12 +89,11 @@ namespace Syncfusion.TreeView.Engine
         }
 
         /// <summary>
-        /// Gets or sets the check state of the node; null is indeterminate.
+        /// Gets the check state of the node; null is indeterminate.
         /// </summary>
         public bool? IsChecked
         {
             get { return this.isChecked; }
-            set { this.SetIsChecked(value, true); }
         }
 
         /// <summary>

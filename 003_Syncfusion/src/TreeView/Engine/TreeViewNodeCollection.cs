@@ -43,30 +43,19 @@ namespace Syncfusion.TreeView.Engine
         /// </summary>
         internal event TreeViewNodeChildNodesCollectionChangedEventHandler NodeCollectionChanged;
 
-        /// <summary>
-        /// Occurs when the items behind this collection or behind a descendant collection change.
-        /// </summary>
-        internal event Action<TreeViewNodeCollection, NotifyCollectionChangedEventArgs> ChildItemsCollectionChanged;
-
         #endregion
 
         #region Properties
 
         /// <summary>
-        /// Gets the items the nodes were made from, kept while their collection changes are followed.
+        /// Gets the items the nodes were made from.
         /// </summary>
         public IEnumerable ChildItems
         {
             get { return this.childItems; }
             internal set
             {
-                if (this.childItems == value)
-                    return;
-                if (this.childItems is INotifyCollectionChanged oldItems)
-                    oldItems.CollectionChanged -= this.ChildItems_CollectionChanged;
                 this.childItems = value;
-                if (this.childItems is INotifyCollectionChanged newItems)
-                    newItems.CollectionChanged += this.ChildItems_CollectionChanged;
             }
         }
 
@@ -80,7 +69,7 @@ namespace Syncfusion.TreeView.Engine
         #region Methods
 
         /// <summary>
-        /// Stops following the items and the nodes' contents, down the whole tree.
+        /// Stops following the nodes' contents, down the whole tree.
         /// </summary>
         public void Dispose()
         {
@@ -104,27 +93,10 @@ namespace Syncfusion.TreeView.Engine
             this.ParentNode?.OwnerCollection?.RaiseNodeCollectionChanged(parentNode, count, e);
         }
 
-        private void RaiseChildItemsCollectionChanged(TreeViewNodeCollection nodes, NotifyCollectionChangedEventArgs e)
-        {
-            this.ChildItemsCollectionChanged?.Invoke(nodes, e);
-            this.ParentNode?.OwnerCollection?.RaiseChildItemsCollectionChanged(nodes, e);
-        }
-
-        private void ChildItems_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            this.RaiseChildItemsCollectionChanged(this, e);
-        }
-
         protected override void InsertItem(int index, TreeViewNode item)
         {
             item.OwnerCollection = this;
             base.InsertItem(index, item);
-        }
-
-        protected override void SetItem(int index, TreeViewNode item)
-        {
-            item.OwnerCollection = this;
-            base.SetItem(index, item);
         }
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)

@@ -134,7 +134,7 @@ namespace Syncfusion.XForms.TreeView
         }
 
         /// <summary>
-        /// Gets or sets the template of a node's view: a <see cref="ViewCell"/> or a <see cref="View"/>, bound to the node's content.
+        /// Gets or sets the template of a node's view: a <see cref="ViewCell"/>, bound to the node's content.
         /// </summary>
         public DataTemplate ItemTemplate
         {
@@ -313,7 +313,7 @@ namespace Syncfusion.XForms.TreeView
         /// </summary>
         private TreeViewItemView CreateItemView(TreeViewNode node)
         {
-            var itemView = new TreeViewItemView(this, node, this.CreateTemplateView(node));
+            var itemView = new TreeViewItemView(this, node, this.CreateTemplateView());
             var tap = new TapGestureRecognizer();
             tap.Tapped += (sender, e) => this.OnNodeTapped(node);
             itemView.GestureRecognizers.Add(tap);
@@ -327,17 +327,10 @@ namespace Syncfusion.XForms.TreeView
             return itemView;
         }
 
-        private View CreateTemplateView(TreeViewNode node)
+        private View CreateTemplateView()
         {
-            var template = this.ItemTemplate;
-            if (template is DataTemplateSelector selector)
-                template = selector.SelectTemplate(node.Content, this);
-            var content = template?.CreateContent();
-            if (content is ViewCell cell)
-                return cell.View;
-            if (content is View view)
-                return view;
-            return new Label { Text = node.Content?.ToString() };
+            var content = this.ItemTemplate.CreateContent();
+            return ((ViewCell)content).View;
         }
 
         /// <summary>
@@ -371,8 +364,6 @@ namespace Syncfusion.XForms.TreeView
 
         void ITreeCollectionView.ChildItemsSourceChanged(TreeViewNode node, int oldChildNodesCount, int newChildNodescount, PropertyChangedEventArgs e)
         {
-            this.collectionView.RootNode.SetDirty();
-            this.RefreshItems();
         }
 
         /// <summary>

@@ -13,15 +13,9 @@ namespace Syncfusion.XForms.TreeView
         internal TreeViewItemView(SfTreeView treeView, TreeViewNode node, View view)
         {
             this.treeView = treeView;
-            this.Node = node;
             this.BindingContext = node.Content;
             this.Content = view;
         }
-
-        /// <summary>
-        /// Gets the node the view shows.
-        /// </summary>
-        internal TreeViewNode Node { get; private set; }
 
         /// <summary>
         /// Measures the view, margins included, across the tree view's width (unbounded before the first layout).
