@@ -379,7 +379,7 @@ namespace DaltaRa.Server
             {
                 lock (s)
                 {
-                    var u = s.Objs("usuarios").FirstOrDefault(x => string.Equals(S(x["email"]), email, StringComparison.OrdinalIgnoreCase));
+                    var u = s.UserByEmail(email, I(Me(c)["idEmpresa"]));
                     return u == null ? Err(c, 404, "Usuario no encontrado")
                         : J(c, Data(new JsonArray(s.Objs("documentos").Where(d => I(d["idEmpresa"]) == I(u["idEmpresa"])).Select(d => d.DeepClone()).ToArray())));
                 }

@@ -12,12 +12,6 @@ namespace Syncfusion.TreeView.Engine
     /// </summary>
     public class TreeViewNodeCollection : ObservableCollection<TreeViewNode>, IDisposable
     {
-        #region Fields
-
-        private IEnumerable childItems;
-
-        #endregion
-
         #region Constructor
 
         /// <summary>
@@ -50,14 +44,7 @@ namespace Syncfusion.TreeView.Engine
         /// <summary>
         /// Gets the items the nodes were made from.
         /// </summary>
-        public IEnumerable ChildItems
-        {
-            get { return this.childItems; }
-            internal set
-            {
-                this.childItems = value;
-            }
-        }
+        public IEnumerable ChildItems { get; internal set; }
 
         /// <summary>
         /// Gets the node owning the collection, null for the root nodes.
