@@ -13,7 +13,9 @@ namespace DaltaRa.Tests
         [Fact]
         public void Home_shows_carousel_messages_and_links_likes_refreshes_and_opens_news_and_messages()
         {
+            Store.User(101)["foto"] = Server.Urls.First() + "/files/uploads/perdida.png";   // a photo that fails to download
             string home = Start(userId: 101);
+            Assert.Contains("TOOLBAR user_icon", home);
             Assert.Contains("Inauguramos el nuevo edificio institucional", home);
             Assert.Contains(DateTime.Today.ToString("dd MMM - yyyy"), home);
             Assert.Contains("IMAGE dislike\n2\n", home);
@@ -77,8 +79,11 @@ namespace DaltaRa.Tests
         [Fact]
         public void Messages_tab_lists_messages_and_a_message_opens_its_see_more_link()
         {
+            Store.User(101)["foto"] = Server.Urls.First() + "/files/uploads/perdida.png";   // a photo that fails to download
             Start(userId: 101);
             string tab = Do("tab Mensajes Recientes");
+            Assert.DoesNotContain("ERROR", tab);
+            Assert.Contains("TOOLBAR user_icon", tab);
             Assert.Contains("#1 IMAGE fijado_icon | Corte programado de energía", tab);
             Assert.Contains("files/emoji_comida.png", tab);
 

@@ -15,9 +15,12 @@ namespace DaltaRa.Tests
         [Fact]
         public void Calendar_tab_shows_the_months_events_with_the_servers_colour_and_title()
         {
+            Store.User(101)["foto"] = Server.Urls.First() + "/files/uploads/perdida.png";   // a photo that fails to download
             Start(userId: 101);
-            Do("tab 4");
-            string screen = Do("wait 7");   // the tab loads its events a while after the home has loaded
+            string screen = Do("tab 4");
+            Assert.DoesNotContain("ERROR", screen);
+            Assert.Contains("TOOLBAR user_icon", screen);
+            screen = Do("wait 7");   // the tab loads its events a while after the home has loaded
             Assert.Contains("PAGE Calendario institucional", screen);
             Assert.Contains("days with events: 5, 15,", screen);
             var calendar = All(Application.Current.MainPage).OfType<Xamarin.Plugin.Calendar.Controls.Calendar>().Single();
@@ -35,8 +38,11 @@ namespace DaltaRa.Tests
         [Fact]
         public void Contacts_tab_pages_searches_and_opens_phone_and_mail()
         {
+            Store.User(101)["foto"] = Server.Urls.First() + "/files/uploads/perdida.png";   // a photo that fails to download
             Start(userId: 101);
             string screen = Do("tab 2");
+            Assert.DoesNotContain("ERROR", screen);
+            Assert.Contains("TOOLBAR user_icon", screen);
             Assert.Contains("Alejandra Araya", screen);
             Assert.Contains("3\nBUTTON next_icon", screen.Replace("\r", ""));
 

@@ -82,11 +82,20 @@ namespace DaltaRa.Views
             {
                 if (Device.RuntimePlatform == Device.Android)
                 {
-                    HttpClient httpClient = new HttpClient();
-                    byte[] _imageData = await httpClient.GetByteArrayAsync(usuario.loginUserInfo.foto);
+                    try
+                    {
+                        using (HttpClient httpClient = new HttpClient())
+                        {
+                            byte[] _imageData = await httpClient.GetByteArrayAsync(usuario.loginUserInfo.foto);
 
-                    RoundToolbarItem imgProfile = DependencyService.Get<ISaveAndLoad>().setToolBarItem(_imageData);
-                    userIcon.IconImageSource = imgProfile.IconImageSource;
+                            RoundToolbarItem imgProfile = DependencyService.Get<ISaveAndLoad>().setToolBarItem(_imageData);
+                            userIcon.IconImageSource = imgProfile.IconImageSource;
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        userIcon.IconImageSource = "user_icon";
+                    }
                 }
             }
             else
@@ -231,7 +240,7 @@ namespace DaltaRa.Views
             }
             catch (Exception e)
             {
-                
+                await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
             }
             return null;
         }
@@ -256,7 +265,7 @@ namespace DaltaRa.Views
             }
             catch (Exception e)
             {
-
+                await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
             }
         }
 

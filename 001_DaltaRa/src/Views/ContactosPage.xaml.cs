@@ -56,10 +56,19 @@ namespace DaltaRa.Views
 			{
 				if (Device.RuntimePlatform == "Android")
 				{
-					HttpClient client = new HttpClient();
-					byte[] returnedBytes = await client.GetByteArrayAsync(usuario.loginUserInfo.foto);
-					RoundToolbarItem roundedToolbar = DependencyService.Get<ISaveAndLoad>().setToolBarItem(returnedBytes);
-					userIcon.IconImageSource = roundedToolbar.IconImageSource;
+					try
+					{
+						using (HttpClient client = new HttpClient())
+						{
+							byte[] returnedBytes = await client.GetByteArrayAsync(usuario.loginUserInfo.foto);
+							RoundToolbarItem roundedToolbar = DependencyService.Get<ISaveAndLoad>().setToolBarItem(returnedBytes);
+							userIcon.IconImageSource = roundedToolbar.IconImageSource;
+						}
+					}
+					catch (Exception)
+					{
+						userIcon.IconImageSource = "user_icon";
+					}
 				}
 			} else {
 				userIcon.IconImageSource = "user_icon";
@@ -71,6 +80,8 @@ namespace DaltaRa.Views
 			Device.BeginInvokeOnMainThread(async () => {
 				ContactosContent.Children.Clear();
 				List<Contacto> respuesta = await ObtenerContactos(busqueda, pagina);
+				ContactosContent.Children.Clear();
+				listaLy.Clear();
 				this.contactos = respuesta;
 
 				if (this.contactos != null)
@@ -136,7 +147,7 @@ namespace DaltaRa.Views
 		{
 			try
 			{
-				RespuestaServer results = await ServerClient.OperarMetodoGet(StaticData.API_URL + "Contactos/Mobile/Empresa/" + usuario.loginUserInfo.idEmpresa.ToString()+"/"+pagina.ToString()+ "/"+busqueda);
+				RespuestaServer results = await ServerClient.OperarMetodoGet(StaticData.API_URL + "Contactos/Mobile/Empresa/" + usuario.loginUserInfo.idEmpresa.ToString()+"/"+pagina.ToString()+ "/"+Uri.EscapeDataString(busqueda));
 				if (results.statusCode == System.Net.HttpStatusCode.OK)
 				{
 					Newtonsoft.Json.Linq.JObject o = Newtonsoft.Json.Linq.JObject.Parse(results.respuesta);
@@ -148,7 +159,7 @@ namespace DaltaRa.Views
 			}
 			catch (Exception e)
 			{
-
+				await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
 			}
 			return null;
 		}

@@ -53,7 +53,7 @@ namespace DaltaRa.Views
 
 
 			}
-			catch (Exception ex) { }
+			catch (Exception ex) { await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok"); }
 			return;
 		}
 

@@ -45,10 +45,19 @@ namespace DaltaRa.Views
             {
                 if (Device.RuntimePlatform == "Android")
                 {
-                    HttpClient httpClient = new HttpClient();
-                    var stream = await httpClient.GetByteArrayAsync(usuario.loginUserInfo.foto);
-                    RoundToolbarItem item = DependencyService.Get<ISaveAndLoad>().setToolBarItem(stream);
-                    userIcon.IconImageSource = item.IconImageSource;
+                    try
+                    {
+                        using (HttpClient httpClient = new HttpClient())
+                        {
+                            var stream = await httpClient.GetByteArrayAsync(usuario.loginUserInfo.foto);
+                            RoundToolbarItem item = DependencyService.Get<ISaveAndLoad>().setToolBarItem(stream);
+                            userIcon.IconImageSource = item.IconImageSource;
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        userIcon.IconImageSource = "user_icon";
+                    }
                 }
             }
             else

@@ -99,11 +99,20 @@ namespace DaltaRa.Views
             {
                 if (Device.RuntimePlatform == "Android")
                 {
-                    var httpClient = new HttpClient();
-                    var imageBytes = await httpClient.GetByteArrayAsync(usuario.loginUserInfo.foto);
-                    var uiIcon = DependencyService.Get<ISaveAndLoad>().setToolBarItem(imageBytes);
+                    try
+                    {
+                        using (var httpClient = new HttpClient())
+                        {
+                            var imageBytes = await httpClient.GetByteArrayAsync(usuario.loginUserInfo.foto);
+                            var uiIcon = DependencyService.Get<ISaveAndLoad>().setToolBarItem(imageBytes);
 
-                    userIcon.IconImageSource = uiIcon.IconImageSource;
+                            userIcon.IconImageSource = uiIcon.IconImageSource;
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        userIcon.IconImageSource = "user_icon";
+                    }
                 }
             }
             else
@@ -180,12 +189,12 @@ namespace DaltaRa.Views
                 for (int i = 0; i < linksWidget.items.Count; i += 2)
                 {
                     Image image = GetImage(linksWidget.items[i]);
-                    BottomLinks.Children.Add(image, 0, i);
+                    BottomLinks.Children.Add(image, 0, i / 2);
 
                     if (linksWidget.items.Count > i + 1)
                     {
                         Image image2 = GetImage(linksWidget.items[i + 1]);
-                        BottomLinks.Children.Add(image2, 1, i);
+                        BottomLinks.Children.Add(image2, 1, i / 2);
 
                     }
                 }
