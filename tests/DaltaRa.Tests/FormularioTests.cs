@@ -106,6 +106,32 @@ namespace DaltaRa.Tests
             Assert.Equal("30-01-2031", Campo("hasta").campo.valor);
         }
 
+        [Fact]
+        public void A_computed_date_sent_to_a_file_field_is_ignored()
+        {
+            var foto = new FormularioBaseView(new CampoFormulario { label = "foto", titulo = "Foto", tipoDato = "photoSelection" });
+            foto.setValue(new DateTime(2031, 2, 5));
+            Assert.Null(foto.campo.valor);
+        }
+
+        [Fact]
+        public void A_stored_multi_selection_is_shown_and_kept_when_another_option_is_checked()
+        {
+            var campo = new CampoFormulario { valor = @"[""A"",""B""]", values = new List<OptionValue> { new OptionValue { value = "A" }, new OptionValue { value = "B" }, new OptionValue { value = "C" } } };
+            var radios = All<RadioButton>(new FormularioTipoRadioMulti(campo)).ToList();
+            Assert.Equal(new[] { true, true, false }, radios.Select(r => r.IsChecked));
+            radios[2].IsChecked = true;
+            Assert.Equal(@"[""A"",""B"",""C""]", campo.valor);
+        }
+
+        [Fact]
+        public void A_checkbox_shows_its_stored_value_and_editable_flag()
+        {
+            var checkbox = All<CheckBox>(new FormularioTipoCheckbox(new CampoFormulario { valor = "True", editable = false })).Single();
+            Assert.True(checkbox.IsChecked);
+            Assert.False(checkbox.IsEnabled);
+        }
+
         static List<string> Lines(int tipo, string data) =>
             new SolicitudJefatura { idTipoSolicitud = tipo, data = data }.getListaValores().Select(v => v.esUrl ? v.valor + " " + v.url : v.valor).ToList();
 

@@ -110,9 +110,21 @@ namespace DaltaRa.Tests
             Do("type entry 2");
             Do("pick date " + System.DateTime.Today.Year + "-12-25");
             Assert.Equal("El día de inicio no puede ser feriado | ", Enviar());
+            Do("pick date 2031-02-01");
+            Assert.Equal("El día de inicio no puede ser feriado | ", Enviar());
             Do("pick date 2031-01-31");
             Assert.Equal("Debe completar los campos | Favor validar ¿Dejas reemplazo?", Enviar());
             Assert.Equal(3, Store.Arr("solicitudes").Count);
+        }
+
+        [Fact]
+        public void A_visibility_condition_that_cannot_be_evaluated_alerts()
+        {
+            var fields = Store.Objs("formularios").First()["fields"].AsArray();
+            fields.Single(f => Store.S(f["label"]) == "comentario")["visibleCondition"] = new JsonObject { ["conditionElement"] = "diasSolicitados", ["condition"] = "{0} > 5" };
+            Open(101, "Nueva solicitud");
+            Do("tap Feriado legal");
+            Assert.Equal("Se ha producido un error inesperado", TextScreen.LastAlert?.Title);
         }
 
         [Fact]

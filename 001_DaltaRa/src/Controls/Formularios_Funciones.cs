@@ -84,7 +84,7 @@ namespace DaltaRa.Controls
         {
             var feriados = FileManager.getListFeriados();
 
-            return !feriados.Exists(d =>d.fecha == date);
+            return date.DayOfWeek != DayOfWeek.Saturday && date.DayOfWeek != DayOfWeek.Sunday && !feriados.Exists(d =>d.fecha == date);
         }
 
         /// <summary>

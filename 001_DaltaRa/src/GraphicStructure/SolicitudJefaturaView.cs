@@ -98,15 +98,15 @@ namespace DaltaRa.GraphicStructure
 
                     lbl.GestureRecognizers.Add(new TapGestureRecognizer
                     {
-                        Command = new Command(() =>
+                        Command = new Command(async () =>
                         {
                             try
                             {
-                                Launcher.OpenAsync(value.url);
+                                await Launcher.OpenAsync(value.url);
                                     
                             }catch(Exception)
                             {
-
+                                await App.Current.MainPage.DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
                             }
                         })
                     });

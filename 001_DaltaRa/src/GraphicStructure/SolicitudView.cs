@@ -63,6 +63,11 @@ namespace DaltaRa.GraphicStructure
                         FontSize = SolicitudesStaticValues.TITLE_FONT_SIZE,
                         TextColor = Color.Blue,
                     };
+                    label.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(async () =>
+                    {
+                        try { await Xamarin.Essentials.Launcher.OpenAsync(valSolicitud.url); }
+                        catch { await App.Current.MainPage.DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok"); }
+                    }) });
 
                     stackLayout.Children.Add(label);
                     continue;

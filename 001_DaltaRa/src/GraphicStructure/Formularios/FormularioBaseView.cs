@@ -11,7 +11,7 @@ namespace DaltaRa.GraphicStructure.Formularios
         object detailView;
         public void setValue(object value)
         {
-            if (detailView.GetType() == typeof(FormularioTipoDate))
+            if (detailView is FormularioTipoDate)
             {
                 (detailView as FormularioTipoDate).setValue(DateTime.Parse(value.ToString()));
             }

@@ -17,7 +17,7 @@ namespace DaltaRa.GraphicStructure.Formularios
             Orientation = StackOrientation.Horizontal;
             this.campo = campo;
 
-            CheckBox checkbox = new CheckBox();
+            CheckBox checkbox = new CheckBox { IsChecked = bool.TrueString.Equals(campo.valor, StringComparison.OrdinalIgnoreCase), IsEnabled = campo.editable };
             checkbox.CheckedChanged += (object s, CheckedChangedEventArgs o) =>
             {
                 campo.valor = checkbox.IsChecked.ToString();

@@ -48,9 +48,9 @@ namespace DaltaRa.GraphicStructure.Formularios
                 }
             }
 
-            if (!string.IsNullOrEmpty(campo.valor))
+            if (!string.IsNullOrEmpty(campo.valor) && DateTime.TryParseExact(campo.valor, SolicitudesStaticValues.DATE_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime fecha))
             {
-                DateTime.TryParseExact(campo.valor, SolicitudesStaticValues.DATE_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out initialDate);
+                initialDate = fecha;
             }
 
             datePicker = new Xamarin.Forms.DatePicker

@@ -146,7 +146,7 @@ namespace DaltaRa.GraphicStructure.Formularios
                 {
                     var path = fileData.FullPath;
 
-                    var fileStream = await fileData.OpenReadAsync();
+                    using var fileStream = await fileData.OpenReadAsync();
                     var memoryStream = new MemoryStream();
                     fileStream.CopyTo(memoryStream);
                     string str = Encoding.UTF8.GetString(memoryStream.ToArray());
@@ -164,6 +164,7 @@ namespace DaltaRa.GraphicStructure.Formularios
             catch (Exception ex)
             {
                 Console.WriteLine("Exception choosing file: " + ex.ToString());
+                await App.Current.MainPage.DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
             }
         }
 
@@ -190,9 +191,9 @@ namespace DaltaRa.GraphicStructure.Formularios
 
                 if (file != null)
                 {
-                    file.GetStream();
+                    file.GetStream().Dispose();
 
-                    FileStream fs = new FileStream(file.Path, FileMode.Open, FileAccess.Read);
+                    using FileStream fs = new FileStream(file.Path, FileMode.Open, FileAccess.Read);
 
                     Byte[] dataBytes = new byte[fs.Length];
 
@@ -215,6 +216,7 @@ namespace DaltaRa.GraphicStructure.Formularios
             catch (Exception ex)
             {
                 Console.WriteLine("Exception choosing file: " + ex.ToString());
+                await App.Current.MainPage.DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
             }
         }
 

@@ -19,6 +19,8 @@ namespace DaltaRa.GraphicStructure.Formularios
             this.campo = campo;
 
             Children.Add(new Label() { Text = campo.titulo, HorizontalOptions = LayoutOptions.FillAndExpand, TextColor = SolicitudesStaticValues.COLOR_TITULOS, FontSize = SolicitudesStaticValues.TITLE_FONT_SIZE, FontAttributes = FontAttributes.Bold });
+            if (!string.IsNullOrEmpty(campo.valor))
+                listaSelected = JsonConvert.DeserializeObject<List<string>>(campo.valor);
 
             foreach (OptionValue v in campo.values)
                 addOption(v);
@@ -26,7 +28,7 @@ namespace DaltaRa.GraphicStructure.Formularios
 
         private void addOption(OptionValue option)
         {
-            RadioButton r = new RadioButton { Content = option.value, FontSize = 15, TextColor = SolicitudesStaticValues.COLOR_TITULOS, IsChecked = false };
+            RadioButton r = new RadioButton { Content = option.value, FontSize = 15, TextColor = SolicitudesStaticValues.COLOR_TITULOS, IsChecked = listaSelected.Contains(option.value) };
             r.CheckedChanged += (s, o) =>
             {
                 if (r.IsChecked)

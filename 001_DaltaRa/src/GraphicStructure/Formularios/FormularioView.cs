@@ -95,6 +95,7 @@ namespace DaltaRa.GraphicStructure.Formularios
             }
             catch (Exception)
             {
+                App.Current.MainPage.DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
             }
         }
     }
