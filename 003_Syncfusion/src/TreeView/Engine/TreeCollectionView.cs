@@ -270,13 +270,13 @@ namespace Syncfusion.TreeView.Engine
             if (treeViewNode == null)
                 return;
             bool? isChecked = treeViewNode.IsChecked;
-            // Null children count as neither true nor false here. Example: true and false give
-            // null, false and false give false, and anything else, including no children, gives
-            // true.
+            // As in the upward walk, a null child makes the parent null. Example: true and false
+            // give null, false and false give false, and anything else, including no children,
+            // gives true.
             bool hasfalsechild = treeViewNode.ChildNodes.Any(nod => nod.IsChecked == false);
             bool hastruechild = treeViewNode.ChildNodes.Any(nod => nod.IsChecked == true);
 
-            if (hasfalsechild && hastruechild)
+            if (hasfalsechild && hastruechild || treeViewNode.ChildNodes.Any(nod => !nod.IsChecked.HasValue))
                 isChecked = null;
             else if (hasfalsechild)
                 isChecked = false;
