@@ -64,5 +64,19 @@ namespace DaltaRa.Tests
             Assert.Equal("Ya tienes un vale de almuerzo para hoy.", TextScreen.LastAlert.Message);
             Assert.Equal(before, Tickets);
         }
+
+        [Fact]
+        public void Buying_with_no_price_in_the_profile_alerts_instead_of_crashing()
+        {
+            var atributos = Store.User(100)["atributos"].AsArray();
+            atributos.Remove(atributos.Single(a => Store.S(a["nombre"]) == "Valor"));
+            Start(userId: 100);
+            Do("menu");
+            Do("tap Casino");
+            Do("tap Comprar Vale");
+            Do("pick confirmacionCheck true");
+            Assert.DoesNotContain("ERROR", Do("tap Comprar vale"));
+            Assert.Equal("Se ha producido un error inesperado", TextScreen.LastAlert.Title);
+        }
     }
 }

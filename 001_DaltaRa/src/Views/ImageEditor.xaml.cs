@@ -40,7 +40,7 @@ namespace DaltaRa.Views
                 {
                     stream = await imageEditor.GetStream();
                 }
-                catch(Exception ex) { }
+                catch(Exception ex) { await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok"); return; }
                 MessagingCenter.Send(this, "ImagenEditada", new ImageEditorInfo { stream = stream, location = args.Location });
                  Navigation.PopAsync();
                 

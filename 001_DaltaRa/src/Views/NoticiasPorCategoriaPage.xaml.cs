@@ -70,7 +70,9 @@ namespace DaltaRa.Views
             catch (Exception)
             {
                 NoticiasListView.IsRefreshing = false;
-
+                ProgressDialog.IsVisible = false;
+                Indicator2.IsVisible = false;
+                await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
             }
         }
 
@@ -112,7 +114,7 @@ namespace DaltaRa.Views
 
         protected override void OnAppearing()
         {
-            DependencyService.Get<IFirebaseAnalyticsService>()?.SetView("Noticias Recientes", "Noticias Recientes");
+            DependencyService.Get<IFirebaseAnalyticsService>()?.SetView("Noticias Por Categoria", Title);
         }
 
         void OnScrolled(object sender, ScrolledEventArgs e)

@@ -100,6 +100,9 @@ namespace DaltaRa.Views
 			catch (Exception)
 			{
 				NoticiasListView.IsRefreshing = false;
+				ProgressDialog.IsVisible = false;
+				Indicator2.IsVisible = false;
+				await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
 			}
 	    }
 

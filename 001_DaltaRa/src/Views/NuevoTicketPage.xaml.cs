@@ -127,7 +127,7 @@ namespace DaltaRa.Views
                 {
                     using (System.IO.Stream ImageStream = file.GetStream())
                     {
-                        var stream = new FileStream(file.Path, FileMode.Open, FileAccess.Read);
+                        using var stream = new FileStream(file.Path, FileMode.Open, FileAccess.Read);
                         byte[] fileBytes = new byte[stream.Length];
                         stream.Read(fileBytes, 0, Convert.ToInt32(stream.Length));
 
@@ -146,6 +146,7 @@ namespace DaltaRa.Views
             catch (Exception Ex)
             {
                 Console.WriteLine("Exception choosing file: " + Ex.ToString());
+                await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
             }
         }
 
@@ -267,7 +268,12 @@ namespace DaltaRa.Views
                 parametros.Add("Rut", usuario.loginUserInfo.rut);
                 parametros.Add("Tipo", usuario.loginUserInfo.atributos.Find(a => a.nombre.ToLower().Equals("tipocliente"))?.valor);
                 parametros.Add("IdFormaPagoTicket", 1);    //1 DESCUENTO POR LIQUIDACION
-                parametros.Add("Valor", int.Parse(usuario.loginUserInfo.atributos.Find(a => a.nombre.ToLower().Equals("valor"))?.valor));
+                if (!int.TryParse(usuario.loginUserInfo.atributos.Find(a => a.nombre.ToLower().Equals("valor"))?.valor, out int valor))
+                {
+                    await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
+                    return;
+                }
+                parametros.Add("Valor", valor);
                 parametros.Add("Anulado", false);
                 parametros.Add("Estado", "Emitido");
                 parametros.Add("Modalidad", "App");

@@ -128,10 +128,15 @@ namespace DaltaRa.Views
 
                     }
                 }
+                else
+                {
+                    await DisplayAlert(AppResources.error_inesperado, "", "Ok");
+                }
             }
             catch (Exception)
             {
                 ProgressDialog.IsVisible = false;
+                await DisplayAlert(AppResources.error_inesperado, "", "Ok");
             }
         }
         private String GetMime(String fileName)
@@ -164,9 +169,9 @@ namespace DaltaRa.Views
                 var file = await mediaPlugin.TakePhotoAsync(mediaOptions);
                 if (file != null)
                 {
-                    var stream = file.GetStream();
+                    using var stream = file.GetStream();
                     string path = file.Path;
-                    FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
+                    using FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
                     byte[] data2 = new byte[fs.Length];
                     fs.Read(data2, 0, System.Convert.ToInt32(fs.Length));
                     if (data2.Length > 5000000)
@@ -183,6 +188,7 @@ namespace DaltaRa.Views
             catch (Exception ex)
             {
                 System.Console.WriteLine("Exception choosing file: " + ex.ToString());
+                await DisplayAlert(AppResources.error_inesperado, "", "Ok");
             }
         }
         private async void ShowFilePicker()
@@ -198,7 +204,7 @@ namespace DaltaRa.Views
                 if (file2 != null)
                 {
                     string filePath = file2.Path;
-                    var stream = file2.GetStream();
+                    using var stream = file2.GetStream();
                     MemoryStream memoryStream = new MemoryStream();
                     stream.CopyTo(memoryStream);
                     if (filePath.EndsWith("png") || filePath.EndsWith("jpg") || filePath.EndsWith("jpeg"))
@@ -212,6 +218,7 @@ namespace DaltaRa.Views
             catch (Exception ex)
             {
                 System.Console.WriteLine("Exception choosing file: " + ex.ToString());
+                await DisplayAlert(AppResources.error_inesperado, "", "Ok");
             }
         }
         private void MostrarImagen(byte[] imageData)
