@@ -111,22 +111,32 @@ namespace DaltaRa
 
                 CrossFirebasePushNotification.Current.OnNotificationReceived += (s, p) =>
                 {
-                    var fileiOS = DependencyService.Get<ISaveAndLoad>();
-                    fileiOS.LogText("OnNotificationReceived");
-                    var funcionalidad = p.Data["funcionalidad"].ToString();
-                    var link = p.Data["link"].ToString();
+                    try
+                    {
+                        var fileiOS = DependencyService.Get<ISaveAndLoad>();
+                        fileiOS.LogText("OnNotificationReceived");
+                        var funcionalidad = p.Data["funcionalidad"].ToString();
+                        var link = p.Data["link"].ToString();
+                    }
+                    catch (Exception)
+                    { }
                 };
 
                 CrossFirebasePushNotification.Current.OnNotificationAction += (s, p) =>
                 {
-                    var fileiOS = DependencyService.Get<ISaveAndLoad>();
-                    fileiOS.LogText("OnNotificationAction");
-                    var funcionalidad = p.Data["funcionalidad"].ToString();
-                    var link = p.Data["link"].ToString();
+                    try
+                    {
+                        var fileiOS = DependencyService.Get<ISaveAndLoad>();
+                        fileiOS.LogText("OnNotificationAction");
+                        var funcionalidad = p.Data["funcionalidad"].ToString();
+                        var link = p.Data["link"].ToString();
 
-                    // The payload is stored through ISaveAndLoad so it can still be read later,
-                    // apart from the MessagingCenter message.
-                    fileiOS.SetNotificacion(new Notificacion() { funcionalidad = funcionalidad, link = link });
+                        // The payload is stored through ISaveAndLoad so it can still be read later,
+                        // apart from the MessagingCenter message.
+                        fileiOS.SetNotificacion(new Notificacion() { funcionalidad = funcionalidad, link = link });
+                    }
+                    catch (Exception)
+                    { }
                 };
 
 
@@ -354,12 +364,12 @@ namespace DaltaRa
             {
                 if (currentAccounts.Count() > 0)
                 {
-                    // The delegate acquires a token silently on every Graph request, using the
-                    // account captured when the client was created.
+                    // The delegate acquires a token for Graph's own scope silently on every Graph
+                    // request, using the account captured when the client was created.
                     GraphClient = new GraphServiceClient(new DelegateAuthenticationProvider(
                       async (requestMessage) =>
                     {
-                        var authResult = await PCA.AcquireTokenSilent(Scopes, currentAccounts.FirstOrDefault())
+                        var authResult = await PCA.AcquireTokenSilent(new[] { "User.Read" }, currentAccounts.FirstOrDefault())
                             .ExecuteAsync();
 
                         // Add the access token in the Authorization header of the API request.
@@ -367,14 +377,14 @@ namespace DaltaRa
                     }));
                     await GetUserInfo();
                     // IsSignedIn becomes true only after the profile loads. If GetUserInfo throws,
-                    // it keeps its previous value.
+                    // it becomes false.
                     this.IsSignedIn = true;
                 }
                 else
                     this.IsSignedIn = false;
             }
             catch(Exception ex)
-            { }
+            { this.IsSignedIn = false; }
         }
 
         async Task GetUserInfo()

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using DaltaRa.Manager;
 using DaltaRa.Platform;
+using DaltaRa.StaticValues;
 using Plugin.FirebasePushNotification;
 using Xunit;
 
@@ -36,7 +39,15 @@ namespace DaltaRa.Tests
             Do("ok");
             string code = Regex.Match(Mail.ToString(), @"ana@example.com: (\d{6})").Groups[1].Value;
             Do("type CodigoText " + code);
+            string api = StaticData.LOGIN_API;
+            StaticData.LOGIN_API = "http://127.0.0.1:1/";   // nothing listens there: the request fails
             string screen = Do("tap Iniciar sesión");
+            Assert.DoesNotContain("ERROR", screen);
+            Assert.DoesNotContain("(loading)", screen);
+            Assert.Equal("Se ha producido un error inesperado", AlertTitle());
+            Do("ok");
+            StaticData.LOGIN_API = api;
+            screen = Do("tap Iniciar sesión");
             Assert.Contains("PAGE Portada", screen);
             Assert.Contains("Corte programado de energía", screen);
             Assert.Equal("101", FileManager.GetInfoUsuario().loginUserInfo.userId);
@@ -82,6 +93,12 @@ namespace DaltaRa.Tests
             Do("wait 3");
             screen = Do("push 30 85");
             Assert.Contains("NAV Portada > Calendario institucional", screen);
+
+            // A notification received in the foreground, or acted on, without a link.
+            var push = CrossFirebasePushNotification.Current;
+            foreach (var name in new[] { "OnNotificationReceived", "OnNotificationAction" })
+                ((EventHandler<FirebasePushNotificationDataEventArgs>)push.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(push))
+                    (push, new FirebasePushNotificationDataEventArgs(new Dictionary<string, object> { { "funcionalidad", "10" } }));
         }
     }
 }

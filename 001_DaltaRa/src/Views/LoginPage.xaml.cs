@@ -151,40 +151,48 @@ namespace DaltaRa.Views
 
         private async void VerificarCodigo()
         {
-            AppCenterManager.setEvent("Clic Botón Login 2");
-            ProgressDialog.IsVisible = true;
-
-            HttpClient client = new HttpClient();
-
-            JObject vdt = new JObject();
-            vdt.Add("correo", Rut_Text.Text);
-            vdt.Add("idEmpresa", StaticData.ID_EMPRESA);
-            vdt.Add("codigo", CodigoText.Text);
-            vdt.Add("nombreApp", StaticData.NOMBE_APP);
-            HttpResponseMessage response = await client.PostAsync(StaticData.LOGIN_API + "CodeValidatorLogin",
-                new StringContent(vdt.ToString(), Encoding.UTF8, "application/json"));
-
-            ProgressDialog.IsVisible = false;
-            if (response.StatusCode == HttpStatusCode.OK)
+            try
             {
-                string result = await response.Content.ReadAsStringAsync();
+                AppCenterManager.setEvent("Clic Botón Login 2");
+                ProgressDialog.IsVisible = true;
 
-                RespuestaLoginClass answer = JsonConvert.DeserializeObject<RespuestaLoginClass>(result, StaticData.JSON_SETTINGS);
+                HttpClient client = new HttpClient();
 
-                FileManager.WriteInfoUsuario(JsonConvert.SerializeObject(answer));
+                JObject vdt = new JObject();
+                vdt.Add("correo", Rut_Text.Text);
+                vdt.Add("idEmpresa", StaticData.ID_EMPRESA);
+                vdt.Add("codigo", CodigoText.Text);
+                vdt.Add("nombreApp", StaticData.NOMBE_APP);
+                HttpResponseMessage response = await client.PostAsync(StaticData.LOGIN_API + "CodeValidatorLogin",
+                    new StringContent(vdt.ToString(), Encoding.UTF8, "application/json"));
 
-                if (Device.RuntimePlatform == "iOS")
+                ProgressDialog.IsVisible = false;
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    Application.Current.MainPage = new MasterPage(answer);
+                    string result = await response.Content.ReadAsStringAsync();
+
+                    RespuestaLoginClass answer = JsonConvert.DeserializeObject<RespuestaLoginClass>(result, StaticData.JSON_SETTINGS);
+
+                    FileManager.WriteInfoUsuario(JsonConvert.SerializeObject(answer));
+
+                    if (Device.RuntimePlatform == "iOS")
+                    {
+                        Application.Current.MainPage = new MasterPage(answer);
+                    }
+                    else
+                    {
+                        Application.Current.MainPage = new NavigationPage(new MasterPage(answer));
+                    }
                 }
                 else
                 {
-                    Application.Current.MainPage = new NavigationPage(new MasterPage(answer));
+                    await DisplayAlert("No se ha podido validar el código", "Verifica el código ingresado", "Ok");
                 }
             }
-            else
+            catch (Exception e)
             {
-                await DisplayAlert("No se ha podido validar el código", "Verifica el código ingresado", "Ok");
+                ProgressDialog.IsVisible = false;
+                await DisplayAlert("Se ha producido un error inesperado", "Favor vuelve a intentarlo más tarde.", "Ok");
             }
 
         }
