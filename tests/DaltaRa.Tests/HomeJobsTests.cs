@@ -72,6 +72,11 @@ namespace DaltaRa.Tests
                 if (!screen.Contains("TABS"))
                     Do("back");
             }
+
+            Store.Contenido(30)["fechaPublicacion"] = "pronto";   // the page no longer reads
+            Do("menu");
+            Do("tap Nuestra institución");
+            Assert.Equal("Se ha producido un error inesperado", TextScreen.LastAlert?.Title);
         }
 
         [Fact]

@@ -92,7 +92,8 @@ namespace DaltaRa.Views
             }
             catch (Exception)
             {
-
+                refreshView.IsRefreshing = false;
+                await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
             }
         }
 

@@ -115,6 +115,7 @@ namespace DaltaRa.Views
             {
                 var mensaje = ex.Message;
 
+                ProgressDialog.IsVisible = false;
                 await DisplayAlert(AppResources.error_inicio_sesion, "", "Ok");
             }
         }
@@ -138,6 +139,7 @@ namespace DaltaRa.Views
             {
                 this.refreshView.IsRefreshing = false;
                 NoticiasListView.IsRefreshing = false;
+                await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
             }
         }
 
