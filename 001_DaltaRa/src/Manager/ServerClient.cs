@@ -54,12 +54,12 @@ namespace DaltaRa.Manager
             // resp unchanged.
             resp.statusCode = System.Net.HttpStatusCode.BadRequest;
 
-            var client = new HttpClient();
+            using var client = new HttpClient();
             try
             {
-                // An expired token signs the user out before any request goes out. The caller then
-                // gets Unauthorized with no body.
-                if(!ValidateToken(FileManager.GetInfoUsuario().token))
+                // An expired token signs the user out before any request goes out, and with no stored
+                // user nothing goes out either. The caller then gets Unauthorized with no body.
+                if(FileManager.GetInfoUsuario() == null || !ValidateToken(FileManager.GetInfoUsuario().token))
                 {
                     if (FileManager.GetInfoUsuario() != null)
                     {
@@ -74,7 +74,7 @@ namespace DaltaRa.Manager
 
                 // Each call creates its own HttpClient, so this header affects only this request.
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", FileManager.GetInfoUsuario().token);
-                var responseMessage = await client.GetAsync(url);
+                using var responseMessage = await client.GetAsync(url);
 
                 // The status is copied for every response, but the body is read only on 200. A 201
                 // or 204 leaves respuesta null.
@@ -113,10 +113,10 @@ namespace DaltaRa.Manager
             RespuestaServer resp = new RespuestaServer();
             resp.statusCode = System.Net.HttpStatusCode.BadRequest;
 
-            var client = new HttpClient();
+            using var client = new HttpClient();
             try
             {
-                var responseMessage = await client.GetAsync(url);
+                using var responseMessage = await client.GetAsync(url);
 
                 resp.statusCode = responseMessage.StatusCode;
 
@@ -142,10 +142,10 @@ namespace DaltaRa.Manager
             RespuestaServer resp = new RespuestaServer();
             resp.statusCode = System.Net.HttpStatusCode.BadRequest;
 
-            var client = new HttpClient();
+            using var client = new HttpClient();
             try
             {
-                if (!ValidateToken(FileManager.GetInfoUsuario().token))
+                if (FileManager.GetInfoUsuario() == null || !ValidateToken(FileManager.GetInfoUsuario().token))
                 {
                     if (FileManager.GetInfoUsuario() != null)
                     {
@@ -156,7 +156,7 @@ namespace DaltaRa.Manager
                 }
 
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", FileManager.GetInfoUsuario().token);
-                var responseMessage = await client.DeleteAsync(url);
+                using var responseMessage = await client.DeleteAsync(url);
 
                 resp.statusCode = responseMessage.StatusCode;
 
@@ -190,10 +190,10 @@ namespace DaltaRa.Manager
             RespuestaServer resp = new RespuestaServer();
             resp.statusCode = System.Net.HttpStatusCode.BadRequest;
 
-            var client = new HttpClient();
+            using var client = new HttpClient();
             try
             {
-                if (!ValidateToken(FileManager.GetInfoUsuario().token))
+                if (FileManager.GetInfoUsuario() == null || !ValidateToken(FileManager.GetInfoUsuario().token))
                 {
                     if (FileManager.GetInfoUsuario() != null)
                     {
@@ -204,7 +204,7 @@ namespace DaltaRa.Manager
                 }
 
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", FileManager.GetInfoUsuario().token); 
-                var responseMessage = await client.PostAsync(url, new StringContent(jsonString, Encoding.UTF8, "application/json"));
+                using var responseMessage = await client.PostAsync(url, new StringContent(jsonString, Encoding.UTF8, "application/json"));
 
                 resp.statusCode = responseMessage.StatusCode;
 
