@@ -265,6 +265,7 @@ namespace DaltaRa.Views
 
         protected override void OnCurrentPageChanged()
         {
+            base.OnCurrentPageChanged();
             IFirebaseAnalyticsService instanciaAnalytics = DependencyService.Get<IFirebaseAnalyticsService>();
                 
             // Comparing with the stored references matches tabs that are wrapped in a

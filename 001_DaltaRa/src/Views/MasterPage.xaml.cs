@@ -370,5 +370,14 @@ namespace DaltaRa.Views
                 ActualizarToken(p.Token);
             }
         }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            // This page leaves the screen only when a sign-out replaces it; the next sign-in makes
+            // a new one, so its push handlers go with it.
+            CrossFirebasePushNotification.Current.OnTokenRefresh -= OnTokenUpdated;
+            MessagingCenter.Unsubscribe<App, Notificacion>(this, "NotificacionAbierta");
+        }
     }
 }
