@@ -1,5 +1,7 @@
 using System.Linq;
 using DaltaRa.Platform;
+using MediaManager;
+using MediaManager.Player;
 using Xunit;
 
 namespace DaltaRa.Tests
@@ -60,6 +62,27 @@ namespace DaltaRa.Tests
             Do("back");
             Do("swipe 1");
             Assert.Contains("VIDEO " + Server.Urls.First() + "/files/vacunacion.mp4", Do("tap Campaña de vacunación de invierno"));
+            // a comment here reloads this news item only: the closed one does not play its podcast again
+            Do("tap Agregar comentario");
+            Do("type ComentarioEntry Ya me vacuné");
+            Do("tap send_icon");
+            Assert.Equal(MediaPlayerState.Stopped, CrossMediaManager.Current.State);
+
+            // a single image beside another link shows in the rotator; an internal link of type 10 opens its news item
+            Do("back");
+            Do("swipe 2");
+            Store.Contenido(3)["link"][1]["mime"] = "10";
+            Store.Contenido(3)["link"][1]["valor"] = "1";
+            Assert.Contains("IMAGE " + Server.Urls.First() + "/files/noticia3.jpg", Do("tap Nuevo calendario de actividades"));
+            Assert.Contains("Inauguramos el nuevo edificio institucional", Do("tap Ver el calendario"));
+
+            // after a failed reload, like and see more do nothing
+            Do("back");
+            Store.Arr("contenidos").Remove(Store.Contenido(3));
+            Do("refresh");
+            Do("ok");
+            Assert.DoesNotContain("ERROR", Do("tap dislike"));
+            Assert.DoesNotContain("ERROR", Do("tap Ver el calendario"));
         }
     }
 }

@@ -1,10 +1,16 @@
+using System.Collections.Generic;
+using System.Linq;
 using DaltaRa.Manager;
+using Xamarin.Forms;
 using Xunit;
 
 namespace DaltaRa.Tests
 {
     public class PublicJobsTests : AppTest
     {
+        static IEnumerable<Element> All(Element e) =>
+            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
+
         [Fact]
         public void First_start_shows_three_slides_and_the_last_opens_the_public_area()
         {
@@ -32,6 +38,20 @@ namespace DaltaRa.Tests
             Assert.Contains("NAV Noticias Recientes > Noticia", screen);
             Assert.Contains("08:30 - ", screen);
             Assert.Contains("Vacúnate en el policlínico sin salir del trabajo.", screen);
+
+            // a closed news item no longer follows the player
+            Do("back");
+            Do("tap #1");
+            var cerrada = All(Application.Current.MainPage).OfType<Image>().Single(i => i.StyleId == "PlayIcon");
+            Do("back");
+            Do("tap #1");
+            Assert.Contains("IMAGE pause_icon", Do("tap PlayIcon"));
+            Assert.Equal("play_icon", ((FileImageSource)cerrada.Source).File);
+
+            // a news item that cannot be loaded says so
+            Do("back");
+            Store.Contenido(3)["publico"] = false;
+            Assert.Contains("ALERT Se ha producido un error inesperado", Do("tap #3"));
         }
     }
 }

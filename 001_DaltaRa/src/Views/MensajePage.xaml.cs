@@ -57,11 +57,14 @@ namespace DaltaRa.Views
 					var analytics = DependencyService.Get<IFirebaseAnalyticsService>();
 					analytics?.SetView("Mensaje", contenido.titulo);
 				}
-				
+				else
+				{
+					await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
+				}
 			}
 			catch (Exception)
 			{
-				
+				await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
 			}
 		}
 
@@ -78,7 +81,7 @@ namespace DaltaRa.Views
                 {
                     return true;
                 }
-                if (link.mime.Equals(""))
+                if (link.mime.Equals("") && !String.IsNullOrEmpty(link.valor))
                 {
                     return true;
                 }

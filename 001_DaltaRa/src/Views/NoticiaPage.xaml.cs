@@ -125,14 +125,7 @@ namespace DaltaRa.Views
         {
             try
             {
-                if (Device.RuntimePlatform == "iOS")
-                {
-                    if (CrossMediaManager.Current.State == MediaPlayerState.Playing)
-                    {
-                        CrossMediaManager.Current.Stop();
-                    }
-                }
-                if (Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == "Android" || Device.RuntimePlatform == "iOS")
                 {
                     if (CrossMediaManager.Current.State == MediaPlayerState.Playing)
                     {
@@ -146,8 +139,8 @@ namespace DaltaRa.Views
                     }
                 }
                 var timeSpan = CrossMediaManager.Current.Duration.TotalSeconds;
-                var minutes = Math.Round((timeSpan / 60) - .5, 0);
-                var seconds = Math.Round((timeSpan % 60), 0);
+                var minutes = Math.Floor(timeSpan / 60);
+                var seconds = Math.Floor(timeSpan % 60);
                 if (timeSpan > 0)
                 {
                     TiempoText.Text = minutes.ToString() + " min " + seconds.ToString() + " seg";
@@ -162,8 +155,8 @@ namespace DaltaRa.Views
 		private void Current_MediaItemChanged(object sender, EventArgs e)
 		{            
             var timeSpan = CrossMediaManager.Current.Duration.TotalSeconds;            
-            var minutes = Math.Round((timeSpan / 60) - .5, 0);
-            var seconds = Math.Round((timeSpan % 60), 0);
+            var minutes = Math.Floor(timeSpan / 60);
+            var seconds = Math.Floor(timeSpan % 60);
             if (timeSpan > 0)
             {
                 TiempoText.Text = minutes.ToString() + " min " + seconds.ToString() + " seg";
@@ -179,7 +172,7 @@ namespace DaltaRa.Views
         void AddItemsToRotator(Contenido contenido)
         {
             List<SfRotatorItem> items = new List<SfRotatorItem>();
-            List<Link> linkImage = contenido.link.FindAll(l => l.idTipoLink == TipoLink.IMAGEN && ( l.orden != 1 || contenido.link.Count == 1));
+            List<Link> linkImage = contenido.link.FindAll(l => l.idTipoLink == TipoLink.IMAGEN && ( l.orden != 1 || contenido.link.FindAll(i => i.idTipoLink == TipoLink.IMAGEN).Count == 1));
 
             foreach (Link link in linkImage)
             {
@@ -219,7 +212,7 @@ namespace DaltaRa.Views
                 }
                 else
                 {
-                    if (Vermas.mime.Equals(""))
+                    if (Vermas.mime.Equals("") && !String.IsNullOrEmpty(Vermas.valor))
                     {
                         return true;                        
                     }
@@ -300,12 +293,16 @@ namespace DaltaRa.Views
                 {
                     IFirebaseAnalyticsService fbAnalyticsService = DependencyService.Get<IFirebaseAnalyticsService>();
                     fbAnalyticsService?.SetView("Noticia", "");
+                    await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
                 }
             }
             catch(Exception e)
             {
+                refreshView.IsRefreshing = false;
+                ProgressDialog.IsVisible = false;
                 IFirebaseAnalyticsService fbAnalyticsService = DependencyService.Get<IFirebaseAnalyticsService>();
                 fbAnalyticsService?.SetView("Noticia", "");
+                await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
             }
         }
 
@@ -376,6 +373,13 @@ namespace DaltaRa.Views
         protected override void OnDisappearing()
         {
             isPresented = false;
+            if (Parent == null)
+            {
+                MessagingCenter.Unsubscribe<NuevoComentarioPage>(this, "RefreshComentarios");
+                CrossMediaManager.Current.StateChanged -= State_CHanged;
+                CrossMediaManager.Current.PropertyChanged -= Current_MediaItemChanged;
+                CrossMediaManager.Current.MediaItemChanged -= Current_MediaItemChanged;
+            }
         }
 
         private void NuevoComentario_Tapped(object sender, EventArgs e)
@@ -398,7 +402,7 @@ namespace DaltaRa.Views
 
         private async void VerMas_Tapped(object sender, EventArgs e)
         {
-            Link Vermas = contenido.link?.Find(l => l.idTipoLink == TipoLink.LINK_EXTERNO || l.idTipoLink == TipoLink.LINK_INTERNO);
+            Link Vermas = contenido?.link?.Find(l => l.idTipoLink == TipoLink.LINK_EXTERNO || l.idTipoLink == TipoLink.LINK_INTERNO);
             if (Vermas != null)
             {
                 if (Vermas.idTipoLink == TipoLink.LINK_EXTERNO)
@@ -453,8 +457,8 @@ namespace DaltaRa.Views
         {
 			var videoDuration = TopVideo.TimeToEnd;
 			var timeSpan = TopVideo.TimeToEnd.TotalSeconds;
-			var minutes = Math.Round((timeSpan / 60) - .5, 0);
-			var seconds = Math.Round((timeSpan % 60), 0);
+			var minutes = Math.Floor(timeSpan / 60);
+			var seconds = Math.Floor(timeSpan % 60);
             if (timeSpan > 0)
             {
                 TiempoText.Text = minutes.ToString() + " min " + seconds.ToString() + " seg";
@@ -469,7 +473,7 @@ namespace DaltaRa.Views
 
         private async void SetLike()
         {
-            if (!likeBusy)
+            if (!likeBusy && contenido != null)
             {
                 likeBusy = true;
                 bool postLike = true;

@@ -90,12 +90,12 @@ namespace DaltaRa.Views
                 Stream Pstream = await GetStreamFromUrl(pdfDir);
                 pdfViewer.LoadDocument(Pstream);
             }
-            catch (Exception) { }
+            catch (Exception) { await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok"); }
         }
 
         async Task<Stream> GetStreamFromUrl(string URL)
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             var response = await httpClient.GetAsync(URL);
             if (response.StatusCode == HttpStatusCode.Found)
             {

@@ -88,8 +88,8 @@ namespace DaltaRa.Views
 
                 var totalSeconds = MediaManager.CrossMediaManager.Current.Duration.TotalSeconds;
 
-                var minutes = Math.Round(totalSeconds / 60 - 0.5, 0);
-                var seconds = Math.Round(totalSeconds % 60, 0);
+                var minutes = Math.Floor(totalSeconds / 60);
+                var seconds = Math.Floor(totalSeconds % 60);
 
                 if (totalSeconds > 0)
                 {
@@ -107,8 +107,8 @@ namespace DaltaRa.Views
         {
             var totalSeconds = MediaManager.CrossMediaManager.Current.Duration.TotalSeconds;
 
-            var minutes = Math.Round(totalSeconds / 60 - 0.5, 0);
-            var seconds = Math.Round(totalSeconds % 60, 0);
+            var minutes = Math.Floor(totalSeconds / 60);
+            var seconds = Math.Floor(totalSeconds % 60);
 
             if (totalSeconds > 0)
             {
@@ -207,9 +207,16 @@ namespace DaltaRa.Views
 
                     }
                 }
+                else
+                {
+                    await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
+                }
             }
             catch (Exception ex)
             {
+                refreshView.IsRefreshing = false;
+                ProgressDialog.IsVisible = false;
+                await DisplayAlert("Se ha producido un error inesperado", "Favor vuelva a intentarlo más tarde", "Ok");
             }
         }
 
@@ -273,6 +280,13 @@ namespace DaltaRa.Views
         protected override void OnDisappearing()
         {
             isPresented = false;
+            if (Parent == null)
+            {
+                MessagingCenter.Unsubscribe<NuevoComentarioPage>(this, "RefreshComentarios");
+                MediaManager.CrossMediaManager.Current.PropertyChanged -= Current_MediaItemChanged;
+                MediaManager.CrossMediaManager.Current.MediaItemChanged -= Current_MediaItemChanged;
+                MediaManager.CrossMediaManager.Current.StateChanged -= State_CHanged;
+            }
         }
 
         private void NuevoComentario_Tapped(object sender, EventArgs e)
@@ -311,8 +325,8 @@ namespace DaltaRa.Views
             var currentTime = TopVideo.CurrentTime;
             var totalSeconds = TopVideo.CurrentTime.TotalSeconds;
 
-            var minutes = Math.Round(totalSeconds / 60 - 0.5, 0);
-            var seconds = Math.Round(totalSeconds % 60, 0);
+            var minutes = Math.Floor(totalSeconds / 60);
+            var seconds = Math.Floor(totalSeconds % 60);
 
             if (totalSeconds > 0)
             {
@@ -325,8 +339,8 @@ namespace DaltaRa.Views
             var currentTime = TopVideo.CurrentTime;
             var totalSeconds = TopVideo.CurrentTime.TotalSeconds;
 
-            var minutes = Math.Round(totalSeconds / 60 - 0.5, 0);
-            var seconds = Math.Round(totalSeconds % 60, 0);
+            var minutes = Math.Floor(totalSeconds / 60);
+            var seconds = Math.Floor(totalSeconds % 60);
 
             if (totalSeconds > 0)
             {
