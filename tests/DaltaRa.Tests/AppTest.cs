@@ -51,7 +51,7 @@ namespace DaltaRa.Tests
             if (introDone)
                 FileManager.SetIntroduccionOk();
             if (userId != null)
-                FileManager.WriteInfoUsuario(Store.LoginJson(Store.User(userId.Value)).ToJsonString());
+                FileManager.WriteInfoUsuario(Store.LoginJson(Store.User(userId.Value)).ToJsonString().Replace("{base}", Server.Urls.First() + "/"));
             MainActivity.OnCreate();
             return TextScreen.Render();
         }
