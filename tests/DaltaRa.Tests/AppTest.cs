@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -30,6 +31,10 @@ namespace DaltaRa.Tests
         protected Store Store => Server.Services.GetRequiredService<Store>();
 
         protected bool Likes(int idContenido, int userId) => Store.Contenido(idContenido)["likes"].AsArray().Any(l => Store.I(l) == userId);
+
+        /// <summary>The element and its descendants of type T, in tree order.</summary>
+        protected static IEnumerable<T> All<T>(Element e) =>
+            (e is T t ? new[] { t } : new T[0]).Concat(((IElementController)e).LogicalChildren.SelectMany(All<T>));
 
         protected AppTest()
         {

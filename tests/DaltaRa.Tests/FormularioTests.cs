@@ -71,9 +71,6 @@ namespace DaltaRa.Tests
             Assert.True(new CampoFormulario { obligatorio = true, tipoDato = "radioButtonSelection", valor = "No" }.campoValido());
         }
 
-        static IEnumerable<T> All<T>(Element e) =>
-            (e is T t ? new[] { t } : new T[0]).Concat(((IElementController)e).LogicalChildren.SelectMany(All<T>));
-
         [Fact]
         public void The_form_shows_fields_by_their_condition_and_sets_computed_values()
         {

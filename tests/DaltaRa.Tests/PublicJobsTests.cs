@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using DaltaRa.Manager;
 using Xamarin.Forms;
@@ -8,9 +7,6 @@ namespace DaltaRa.Tests
 {
     public class PublicJobsTests : AppTest
     {
-        static IEnumerable<Element> All(Element e) =>
-            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
-
         [Fact]
         public void First_start_shows_three_slides_and_the_last_opens_the_public_area()
         {
@@ -42,7 +38,7 @@ namespace DaltaRa.Tests
             // a closed news item no longer follows the player
             Do("back");
             Do("tap #1");
-            var cerrada = All(Application.Current.MainPage).OfType<Image>().Single(i => i.StyleId == "PlayIcon");
+            var cerrada = All<Image>(Application.Current.MainPage).Single(i => i.StyleId == "PlayIcon");
             Do("back");
             Do("tap #1");
             Assert.Contains("IMAGE pause_icon", Do("tap PlayIcon"));

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using DaltaRa.Platform;
 using Xamarin.Forms;
@@ -9,9 +8,6 @@ namespace DaltaRa.Tests
 {
     public class TabsJobsTests : AppTest
     {
-        static IEnumerable<Element> All(Element e) =>
-            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
-
         [Fact]
         public void Calendar_tab_shows_the_months_events_with_the_servers_colour_and_title()
         {
@@ -23,7 +19,7 @@ namespace DaltaRa.Tests
             screen = Do("wait 7");   // the tab loads its events a while after the home has loaded
             Assert.Contains("PAGE Calendario institucional", screen);
             Assert.Contains("days with events: 5, 15,", screen);
-            var calendar = All(Application.Current.MainPage).OfType<Xamarin.Plugin.Calendar.Controls.Calendar>().Single();
+            var calendar = All<Xamarin.Plugin.Calendar.Controls.Calendar>(Application.Current.MainPage).Single();
             Assert.Equal(Color.FromHex("#1669B1"), calendar.EventIndicatorColor);
 
             screen = Do("pick calendar " + DateTime.Today.ToString("yyyy-MM-05"));
