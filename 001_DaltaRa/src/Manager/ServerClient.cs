@@ -59,7 +59,8 @@ namespace DaltaRa.Manager
             {
                 // An expired token signs the user out before any request goes out, and with no stored
                 // user nothing goes out either. The caller then gets Unauthorized with no body.
-                if(FileManager.GetInfoUsuario() == null || !ValidateToken(FileManager.GetInfoUsuario().token))
+                var info = FileManager.GetInfoUsuario();
+                if(info == null || !ValidateToken(info.token))
                 {
                     if (FileManager.GetInfoUsuario() != null)
                     {
@@ -145,7 +146,8 @@ namespace DaltaRa.Manager
             using var client = new HttpClient();
             try
             {
-                if (FileManager.GetInfoUsuario() == null || !ValidateToken(FileManager.GetInfoUsuario().token))
+                var info = FileManager.GetInfoUsuario();
+                if (info == null || !ValidateToken(info.token))
                 {
                     if (FileManager.GetInfoUsuario() != null)
                     {
@@ -193,7 +195,8 @@ namespace DaltaRa.Manager
             using var client = new HttpClient();
             try
             {
-                if (FileManager.GetInfoUsuario() == null || !ValidateToken(FileManager.GetInfoUsuario().token))
+                var info = FileManager.GetInfoUsuario();
+                if (info == null || !ValidateToken(info.token))
                 {
                     if (FileManager.GetInfoUsuario() != null)
                     {
