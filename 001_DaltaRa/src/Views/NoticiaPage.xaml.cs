@@ -172,7 +172,8 @@ namespace DaltaRa.Views
         void AddItemsToRotator(Contenido contenido)
         {
             List<SfRotatorItem> items = new List<SfRotatorItem>();
-            List<Link> linkImage = contenido.link.FindAll(l => l.idTipoLink == TipoLink.IMAGEN && ( l.orden != 1 || contenido.link.FindAll(i => i.idTipoLink == TipoLink.IMAGEN).Count == 1));
+            List<Link> imagenes = contenido.link.FindAll(l => l.idTipoLink == TipoLink.IMAGEN);
+            List<Link> linkImage = imagenes.FindAll(l => l.orden != 1 || imagenes.Count == 1);
 
             foreach (Link link in linkImage)
             {
