@@ -67,7 +67,7 @@ namespace DaltaRa.Structure
         {
             foreach (Link l in link)
             {
-                if (l.idTipoLink == 1)
+                if (l.idTipoLink == TipoLink.IMAGEN)
                 {
                     return l.valor;
                 }
