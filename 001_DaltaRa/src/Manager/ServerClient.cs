@@ -23,9 +23,8 @@ namespace DaltaRa.Manager
         /// </summary>
         public static bool ValidateToken(string token)
         {
-            var stream = token;
             var handler = new JwtSecurityTokenHandler();
-            var jsonToken = handler.ReadToken(stream) as JwtSecurityToken;
+            var jsonToken = handler.ReadToken(token) as JwtSecurityToken;
 
             if (jsonToken == null)
             {
@@ -33,12 +32,11 @@ namespace DaltaRa.Manager
             }
             else
             {
-                var tokenS = jsonToken;
                 // ValidTo is DateTime.MinValue when the token has no exp claim, so such a token
                 // counts as expired here.
-                var b = tokenS.ValidTo;
+                var validTo = jsonToken.ValidTo;
 
-                if(DateTime.UtcNow > b)
+                if(DateTime.UtcNow > validTo)
                 {
                     return false;
                 }
