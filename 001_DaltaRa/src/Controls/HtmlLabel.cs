@@ -68,27 +68,27 @@ namespace DaltaRa.Controls
                 CompressedLayout.SetIsHeadless(sl, true);
                 foreach (var fl in flexLabels)
                 {
-                    var fl2 = new FlexLayout
+                    var flexLayout = new FlexLayout
                     {
                         JustifyContent = fl.Justify,
                         Direction = fl.Direction,
                         Wrap = fl.Wrap,
                     };
-                    CompressedLayout.SetIsHeadless(fl2, true);
+                    CompressedLayout.SetIsHeadless(flexLayout, true);
 
                     foreach (var label in fl.Words.ToList())
                     {
-                        fl2.Children.Add(label);
+                        flexLayout.Children.Add(label);
                     }
 
                     // Quoted paragraphs get a left bar through asBlockQuote.
                     if (fl.inBlockQuote)
                     {
-                        sl.Children.Add(asBlockQuote(fl2));
+                        sl.Children.Add(asBlockQuote(flexLayout));
                     }
                     else
                     {
-                        sl.Children.Add(fl2);
+                        sl.Children.Add(flexLayout);
                     }
 
                     n++;
