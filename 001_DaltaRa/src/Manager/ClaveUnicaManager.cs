@@ -19,7 +19,7 @@ namespace DaltaRa.Manager
             try
             {
 
-                object webAuthResult = null;
+                WebAuthenticatorResult webAuthResult = null;
                 var identityService = new IdentityService(new RequestProvider());
                 var _authenticationUri = identityService.CreateAuthorizationRequest();
                 // iOS goes through the ISaveAndLoad web authenticator. Other platforms use
@@ -38,9 +38,9 @@ namespace DaltaRa.Manager
                         PrefersEphemeralWebBrowserSession = true
                     });
                 }
-                // Both paths must yield a WebAuthenticatorResult. Anything else makes this line
-                // throw, which ends in the generic catch and a logout.
-                System.Collections.Generic.Dictionary<string, string> propiedades = (webAuthResult as WebAuthenticatorResult).Properties;
+                // A null result from either path makes this line throw, which ends in the generic
+                // catch and a logout.
+                System.Collections.Generic.Dictionary<string, string> propiedades = webAuthResult.Properties;
                 string rut = "";
                 if (propiedades.TryGetValue("run", out rut))
                 {
