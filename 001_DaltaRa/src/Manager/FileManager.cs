@@ -21,8 +21,7 @@ namespace DaltaRa.Manager
                 string datos = DependencyService.Get<ISaveAndLoad>().LoadText("AlteNoMas.User.txt");
                 if (datos != null)
                 {
-                    RespuestaLoginClass usuario = JsonConvert.DeserializeObject<RespuestaLoginClass>(datos, StaticData.JSON_SETTINGS);
-                    return usuario;
+                    return JsonConvert.DeserializeObject<RespuestaLoginClass>(datos, StaticData.JSON_SETTINGS);
                 }
                 return null;
             }
