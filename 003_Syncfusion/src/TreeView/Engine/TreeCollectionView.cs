@@ -432,7 +432,7 @@ namespace Syncfusion.TreeView.Engine
                 }
                 // Visibility is taken from the outgoing node, since the replacement takes the same
                 // position.
-                if (IsNodeVisible(e.OldItems[0] as TreeViewNode))
+                if (IsNodeVisible(oldNode))
                 {
                     this.RootNode.ResetCache = true;
                     this.RootNode.SetDirty(); /* Dirty this collection */

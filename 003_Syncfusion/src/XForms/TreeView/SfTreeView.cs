@@ -275,7 +275,7 @@ namespace Syncfusion.XForms.TreeView
         {
             if (this.suspendRefresh)
                 return;
-            var rows = this.collectionView != null ? this.collectionView.RootNode.Rows : (IReadOnlyList<TreeViewNode>)new TreeViewNode[0];
+            var rows = this.collectionView != null ? this.collectionView.RootNode.Rows : new TreeViewNode[0];
             var shown = new HashSet<TreeViewNode>(rows);
             foreach (var node in new List<TreeViewNode>(this.itemViews.Keys))
             {
@@ -329,8 +329,7 @@ namespace Syncfusion.XForms.TreeView
 
         private View CreateTemplateView()
         {
-            var content = this.ItemTemplate.CreateContent();
-            return ((ViewCell)content).View;
+            return ((ViewCell)this.ItemTemplate.CreateContent()).View;
         }
 
         /// <summary>
