@@ -337,9 +337,9 @@ namespace Syncfusion.XForms.TreeView
         /// </summary>
         private void OnNodeTapped(TreeViewNode node)
         {
-            var tappedView = this.collectionView;
+            var collectionViewAtTap = this.collectionView;
             this.ItemTapped?.Invoke(this, new ItemTappedEventArgs(node));
-            if (tappedView == null || tappedView != this.collectionView)
+            if (collectionViewAtTap == null || collectionViewAtTap != this.collectionView)
                 return;
             if (node.IsExpanded)
                 this.CollapseNode(node);
