@@ -9,7 +9,7 @@ using Xunit;
 
 namespace DaltaRa.Tests
 {
-    /// <summary>The documents' tree view in Recursive check mode, which no job's screen sets.</summary>
+    /// <summary>The documents' tree view in Recursive check mode, which no screen of the app sets.</summary>
     public class TreeViewTests
     {
         static FileManagerDocument D(string titulo, params FileManagerDocument[] archivos) => new FileManagerDocument
