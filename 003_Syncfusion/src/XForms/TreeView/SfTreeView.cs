@@ -275,7 +275,7 @@ namespace Syncfusion.XForms.TreeView
         {
             if (this.suspendRefresh)
                 return;
-            var rows = this.collectionView != null ? this.collectionView.RootNode.Rows : (IReadOnlyList<TreeViewNode>)new TreeViewNode[0];
+            var rows = this.collectionView != null ? this.collectionView.RootNode.Rows : new TreeViewNode[0];
             var shown = new HashSet<TreeViewNode>(rows);
             foreach (var node in new List<TreeViewNode>(this.itemViews.Keys))
             {
@@ -329,8 +329,7 @@ namespace Syncfusion.XForms.TreeView
 
         private View CreateTemplateView()
         {
-            var content = this.ItemTemplate.CreateContent();
-            return ((ViewCell)content).View;
+            return ((ViewCell)this.ItemTemplate.CreateContent()).View;
         }
 
         /// <summary>
@@ -338,9 +337,9 @@ namespace Syncfusion.XForms.TreeView
         /// </summary>
         private void OnNodeTapped(TreeViewNode node)
         {
-            var tappedView = this.collectionView;
+            var collectionViewAtTap = this.collectionView;
             this.ItemTapped?.Invoke(this, new ItemTappedEventArgs(node));
-            if (tappedView == null || tappedView != this.collectionView)
+            if (collectionViewAtTap == null || collectionViewAtTap != this.collectionView)
                 return;
             if (node.IsExpanded)
                 this.CollapseNode(node);
