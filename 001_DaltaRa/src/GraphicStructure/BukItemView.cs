@@ -16,7 +16,7 @@ namespace DaltaRa.GraphicStructure
         {
             this.bukItem = bukItem;
             Margin = new Thickness(0, 10, 0, 0);
-            Padding = (Thickness)1;
+            Padding = 1;
             CornerRadius = 15;
             HasShadow = false;
             BackgroundColor = Color.FromHex("#dddddd");
@@ -114,11 +114,9 @@ namespace DaltaRa.GraphicStructure
                 }
             };
 
-            StackLayout stackLayoutHeaderRoot = stackLayoutHeader;
-
             if(!string.IsNullOrEmpty(bukDetalleItem.icono))
             {
-                stackLayoutHeaderRoot.Children.Add(new Image
+                stackLayoutHeader.Children.Add(new Image
                 {
                     HeightRequest =25,
                     WidthRequest = 25,
@@ -127,7 +125,7 @@ namespace DaltaRa.GraphicStructure
             }
 
             //...aplicar item presionado
-            stackLayoutHeaderRoot.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() =>
+            stackLayoutHeader.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() =>
             {
                 itemClicked?.Invoke(bukDetalleItem, EventArgs.Empty);
                 
@@ -135,7 +133,7 @@ namespace DaltaRa.GraphicStructure
 
             
             //...devolver
-            return stackLayoutHeaderRoot;
+            return stackLayoutHeader;
         }
 
     }
