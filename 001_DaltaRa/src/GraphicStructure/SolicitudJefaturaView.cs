@@ -91,7 +91,7 @@ namespace DaltaRa.GraphicStructure
                     var lbl = new Label
                     {
                         Text = value.valor,
-                        FontSize = (double)SolicitudesStaticValues.TITLE_FONT_SIZE,
+                        FontSize = SolicitudesStaticValues.TITLE_FONT_SIZE,
                         TextColor = Color.Blue,
                         Margin = new Thickness(0,5)
                     };
@@ -122,7 +122,7 @@ namespace DaltaRa.GraphicStructure
                     stackItem.Children.Add(new Label
                     {
                         Text = value.valor,
-                        FontSize = (double)SolicitudesStaticValues.TITLE_FONT_SIZE,
+                        FontSize = SolicitudesStaticValues.TITLE_FONT_SIZE,
                         TextColor = Color.FromHex("#888888")
                     });
                 }
