@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using DaltaRa.Structure;
 using DaltaRa.StaticValues;
 using Xamarin.Forms;
@@ -21,8 +20,6 @@ namespace DaltaRa.GraphicStructure
                 Orientation = StackOrientation.Horizontal
             };
 
-            IList<View> views = stackLayoutMain.Children;
-
             StackLayout labels = new StackLayout();
             labels.HorizontalOptions = LayoutOptions.FillAndExpand;
             labels.Children.Add(new Label()
@@ -43,7 +40,7 @@ namespace DaltaRa.GraphicStructure
                 TextColor = Color.FromHex("#3B3838"),
             });
 
-            views.Add(labels);
+            stackLayoutMain.Children.Add(labels);
 
             this.Content = stackLayoutMain;
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using DaltaRa.StaticValues;
 using DaltaRa.Structure;
 using Xamarin.Forms;
@@ -27,8 +26,7 @@ namespace DaltaRa.GraphicStructure.Formularios
                 }
             };
 
-            IList<View> views = this.Children;
-            views.Add(new Label()
+            this.Children.Add(new Label()
             {
                 Text = campo.titulo,
                 TextColor = SolicitudesStaticValues.COLOR_TITULOS,

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using DaltaRa.Interfaces;
 using DaltaRa.StaticValues;
@@ -72,14 +71,11 @@ namespace DaltaRa.GraphicStructure.Formularios
             };
 
 
-            IList<View> views = Children;
-
             StackLayout stackLayout = new StackLayout()
             {
                 Orientation = StackOrientation.Horizontal,
             };
             stackLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
-            IList<View> stackViews = stackLayout.Children;
 
             Label label = new Label()
             {
@@ -91,10 +87,10 @@ namespace DaltaRa.GraphicStructure.Formularios
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
 
-            stackViews.Add(label);
+            stackLayout.Children.Add(label);
             stackLayout.Children.Add(datePicker);
 
-            views.Add(stackLayout);
+            Children.Add(stackLayout);
         }
     }
 }

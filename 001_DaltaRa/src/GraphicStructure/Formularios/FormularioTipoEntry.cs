@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using DaltaRa.StaticValues;
 using DaltaRa.Structure;
 using Xamarin.Forms;
@@ -33,14 +32,11 @@ namespace DaltaRa.GraphicStructure.Formularios
                        }
                    };
 
-            IList<View> views = Children;
-
             StackLayout stackLayout = new StackLayout()
             {
                 Orientation = StackOrientation.Horizontal,
             };
             stackLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
-            IList<View> stackViews = stackLayout.Children;
 
             Label label = new Label()
             {
@@ -52,11 +48,11 @@ namespace DaltaRa.GraphicStructure.Formularios
                 VerticalOptions = LayoutOptions.Center,
             };
 
-            stackViews.Add(label);
+            stackLayout.Children.Add(label);
             stackLayout.Children.Add(entry);
 
 
-            views.Add(stackLayout);
+            Children.Add(stackLayout);
         }
     }
 }

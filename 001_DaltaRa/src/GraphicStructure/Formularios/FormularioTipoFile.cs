@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -86,15 +85,12 @@ namespace DaltaRa.GraphicStructure.Formularios
             };
 
 
-            IList<View> views = Children;
-
             StackLayout stackLayout = new StackLayout()
             {
                 Orientation = StackOrientation.Vertical,
             };
 
             stackLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
-            IList<View> stackViews = stackLayout.Children;
 
             Label label = new Label()
             {
@@ -106,7 +102,7 @@ namespace DaltaRa.GraphicStructure.Formularios
                 VerticalOptions = LayoutOptions.Center,
             };
 
-            stackViews.Add(label);
+            stackLayout.Children.Add(label);
             StackLayout stackViewButtons = new StackLayout()
             {
                 Orientation = StackOrientation.Horizontal,
@@ -114,7 +110,7 @@ namespace DaltaRa.GraphicStructure.Formularios
             };
             stackViewButtons.Children.Add(fileButton);
             stackViewButtons.Children.Add(photoButton);
-            stackViews.Add(stackViewButtons);
+            stackLayout.Children.Add(stackViewButtons);
 
             StackLayout stackViewText = new StackLayout()
             {
@@ -123,9 +119,9 @@ namespace DaltaRa.GraphicStructure.Formularios
             };
             stackViewText.Children.Add(indicator);
             stackViewText.Children.Add(archivoText);
-            stackViews.Add(stackViewText);
+            stackLayout.Children.Add(stackViewText);
 
-            views.Add(stackLayout);
+            Children.Add(stackLayout);
         }
 
         async void ShowFilePicker()

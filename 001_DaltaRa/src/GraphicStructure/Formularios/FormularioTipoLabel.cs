@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using DaltaRa.StaticValues;
 using DaltaRa.Structure;
 using Xamarin.Forms;
@@ -12,7 +11,6 @@ namespace DaltaRa.GraphicStructure.Formularios
             HorizontalOptions = LayoutOptions.FillAndExpand;
             Orientation = StackOrientation.Vertical;
 
-            IList<View> views = this.Children;
             StackLayout innerLy = new StackLayout()
             {
                 Orientation = StackOrientation.Horizontal,
@@ -35,7 +33,7 @@ namespace DaltaRa.GraphicStructure.Formularios
                 HorizontalOptions = LayoutOptions.End,
             });
 
-            views.Add(innerLy);
+            this.Children.Add(innerLy);
         }
     }
 }
