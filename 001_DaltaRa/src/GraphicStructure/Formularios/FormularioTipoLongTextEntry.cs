@@ -12,7 +12,7 @@ namespace DaltaRa.GraphicStructure.Formularios
         public FormularioTipoLongTextEntry(CampoFormulario campo)
         {
             this.HorizontalOptions = LayoutOptions.FillAndExpand;
-            this.Orientation = Orientation = StackOrientation.Vertical;
+            this.Orientation = StackOrientation.Vertical;
 
 
             Editor entry = new Editor()

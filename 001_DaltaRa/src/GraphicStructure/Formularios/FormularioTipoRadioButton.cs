@@ -12,7 +12,7 @@ namespace DaltaRa.GraphicStructure.Formularios
         public FormularioTipoRadioButton(CampoFormulario campo)
         {
             this.HorizontalOptions = LayoutOptions.FillAndExpand;
-            this.Orientation = Orientation = StackOrientation.Vertical;
+            this.Orientation = StackOrientation.Vertical;
             this.campo = campo;
 
             Children.Add(new Label() { Text = campo.titulo, HorizontalOptions = LayoutOptions.FillAndExpand, TextColor = SolicitudesStaticValues.COLOR_TITULOS, FontSize = SolicitudesStaticValues.TITLE_FONT_SIZE, FontAttributes = FontAttributes.Bold });

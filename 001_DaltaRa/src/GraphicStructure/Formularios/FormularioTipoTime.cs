@@ -11,7 +11,7 @@ namespace DaltaRa.GraphicStructure.Formularios
         public FormularioTipoTime(CampoFormulario campo)
         {
             this.HorizontalOptions = LayoutOptions.FillAndExpand;
-            this.Orientation = Orientation = StackOrientation.Vertical;
+            this.Orientation = StackOrientation.Vertical;
 
             TimePicker timePicker = new TimePicker
             {
