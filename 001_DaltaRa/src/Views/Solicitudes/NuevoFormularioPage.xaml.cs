@@ -38,13 +38,13 @@ namespace DaltaRa.Views.Solicitudes
             try
             {
                 ProgressDialog.IsVisible = true;
-                JObject obj = new JObject();
-                obj.Add("IdTipoSolicitud", tipoSolicitudPermiso.id);
-                obj.Add("IdForm", tipoSolicitudPermiso.idForm);
-                obj.Add("IdEmpresa", StaticData.ID_EMPRESA);
-                obj.Add("Rut", usuario.loginUserInfo.rut);
+                JObject request = new JObject();
+                request.Add("IdTipoSolicitud", tipoSolicitudPermiso.id);
+                request.Add("IdForm", tipoSolicitudPermiso.idForm);
+                request.Add("IdEmpresa", StaticData.ID_EMPRESA);
+                request.Add("Rut", usuario.loginUserInfo.rut);
 
-                RespuestaServer rs = await ServerClient.OperarMetodoPost(StaticData.API_WORKFLOW + "Formulario/GetAll", obj.ToString());
+                RespuestaServer rs = await ServerClient.OperarMetodoPost(StaticData.API_WORKFLOW + "Formulario/GetAll", request.ToString());
                 ProgressDialog.IsVisible = false;
                 if (rs.statusCode == HttpStatusCode.OK)
                 {
