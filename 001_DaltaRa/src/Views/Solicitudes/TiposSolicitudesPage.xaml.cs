@@ -22,8 +22,7 @@ namespace DaltaRa.Views.Solicitudes
 			this.usuario = usuario;
 			getSolicitudes();
 
-            var btnRefreshCommand = new Command(() => getSolicitudes());
-            this.solicitudesListView.RefreshCommand = btnRefreshCommand;
+            this.solicitudesListView.RefreshCommand = new Command(() => getSolicitudes());
         }
 
 		private async void getSolicitudes()
