@@ -44,7 +44,7 @@ namespace DaltaRa.Views
 				contenido = await GetContenidoAsync();
 				if (contenido != null)
 				{
-					var imageLink = contenido.link?.Find(l => l.idTipoLink == 7);
+					var imageLink = contenido.link?.Find(l => l.idTipoLink == TipoLink.EMOJI);
 					if (imageLink != null)
 					{
 						ContenidoImage.Source = imageLink.valor;
