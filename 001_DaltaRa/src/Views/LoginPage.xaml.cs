@@ -50,12 +50,12 @@ namespace DaltaRa.Views
 
                 HttpClient client = new HttpClient();
 
-                JObject vdt = new JObject();
-                vdt.Add("correo", Rut_Text.Text);
-                vdt.Add("idEmpresa", StaticData.ID_EMPRESA);
-                vdt.Add("nombreApp", StaticData.NOMBE_APP);
+                JObject body = new JObject();
+                body.Add("correo", Rut_Text.Text);
+                body.Add("idEmpresa", StaticData.ID_EMPRESA);
+                body.Add("nombreApp", StaticData.NOMBE_APP);
                 HttpResponseMessage response = await client.PostAsync(StaticData.LOGIN_API + "EnviarCodigo",
-                    new StringContent(vdt.ToString(), Encoding.UTF8, "application/json"));
+                    new StringContent(body.ToString(), Encoding.UTF8, "application/json"));
 
                 ProgressDialog.IsVisible = false;
                 if (response.StatusCode == HttpStatusCode.OK)
@@ -86,13 +86,13 @@ namespace DaltaRa.Views
                 if (result.respuestaOk)
                 {
                     HttpClient client = new HttpClient();
-                    JObject vdt = new JObject();
+                    JObject body = new JObject();
                     client.DefaultRequestHeaders.Add("apiKey", StaticData.API_KEY);
-                    vdt.Add("Rut", result.rut);
-                    vdt.Add("IdEmpresa", StaticData.ID_EMPRESA);
+                    body.Add("Rut", result.rut);
+                    body.Add("IdEmpresa", StaticData.ID_EMPRESA);
                     ProgressDialog.IsVisible = true;
                     HttpResponseMessage response = await client.PostAsync(StaticData.LOGIN_RUT_URL,
-                    new StringContent(vdt.ToString(), Encoding.UTF8, "application/json"));
+                    new StringContent(body.ToString(), Encoding.UTF8, "application/json"));
 
                     ProgressDialog.IsVisible = false;
                     if (response.StatusCode == HttpStatusCode.OK)
@@ -158,13 +158,13 @@ namespace DaltaRa.Views
 
                 HttpClient client = new HttpClient();
 
-                JObject vdt = new JObject();
-                vdt.Add("correo", Rut_Text.Text);
-                vdt.Add("idEmpresa", StaticData.ID_EMPRESA);
-                vdt.Add("codigo", CodigoText.Text);
-                vdt.Add("nombreApp", StaticData.NOMBE_APP);
+                JObject body = new JObject();
+                body.Add("correo", Rut_Text.Text);
+                body.Add("idEmpresa", StaticData.ID_EMPRESA);
+                body.Add("codigo", CodigoText.Text);
+                body.Add("nombreApp", StaticData.NOMBE_APP);
                 HttpResponseMessage response = await client.PostAsync(StaticData.LOGIN_API + "CodeValidatorLogin",
-                    new StringContent(vdt.ToString(), Encoding.UTF8, "application/json"));
+                    new StringContent(body.ToString(), Encoding.UTF8, "application/json"));
 
                 ProgressDialog.IsVisible = false;
                 if (response.StatusCode == HttpStatusCode.OK)
