@@ -97,9 +97,9 @@ namespace DaltaRa.Views
                     ProgressDialog.IsVisible = false;
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
-                        var result2 = await response.Content.ReadAsStringAsync();
+                        var loginJson = await response.Content.ReadAsStringAsync();
 
-                        RespuestaLoginClass answer = JsonConvert.DeserializeObject<RespuestaLoginClass>(result2, StaticData.JSON_SETTINGS);
+                        RespuestaLoginClass answer = JsonConvert.DeserializeObject<RespuestaLoginClass>(loginJson, StaticData.JSON_SETTINGS);
 
                         FileManager.WriteInfoUsuario(JsonConvert.SerializeObject(answer));
 
@@ -253,12 +253,10 @@ namespace DaltaRa.Views
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var result2 = await response.Content.ReadAsStringAsync();
-                JObject json = JObject.Parse(result2);
-                string json2 = json.GetValue("data").ToString();
-                Structure.Portada p = JsonConvert.DeserializeObject<Structure.Portada>(json2, StaticData.JSON_SETTINGS);
-
-                return p;
+                var result = await response.Content.ReadAsStringAsync();
+                JObject json = JObject.Parse(result);
+                string data = json.GetValue("data").ToString();
+                return JsonConvert.DeserializeObject<Structure.Portada>(data, StaticData.JSON_SETTINGS);
             }
             else
             {
