@@ -44,8 +44,8 @@ namespace DaltaRa.Views
 
             if (respuesta.statusCode == HttpStatusCode.OK)
             {
-                JObject responseToPublicationsList = JObject.Parse(respuesta.respuesta);
-                List<TicketResponse> vales = JsonConvert.DeserializeObject<List<TicketResponse>>(responseToPublicationsList.GetValue("data").ToString());
+                JObject resultado = JObject.Parse(respuesta.respuesta);
+                List<TicketResponse> vales = JsonConvert.DeserializeObject<List<TicketResponse>>(resultado.GetValue("data").ToString());
                 listaTickets.ItemsSource = vales;
             }
         }
