@@ -67,10 +67,10 @@ namespace DaltaRa.Views
 			{
 				JObject resultado = JObject.Parse(response.respuesta);
 
-				var userList = resultado.GetValue("data").ToString();
+				var arbolJson = resultado.GetValue("data").ToString();
 
 
-				return JsonConvert.DeserializeObject<List<FileManagerDocument>>(userList, StaticData.JSON_SETTINGS);
+				return JsonConvert.DeserializeObject<List<FileManagerDocument>>(arbolJson, StaticData.JSON_SETTINGS);
 			}
 
 			return null;
