@@ -67,19 +67,19 @@ namespace DaltaRa.Views
                 VerticalOptions = LayoutOptions.FillAndExpand, Aspect = Aspect.Fill
             };
 
-            Aspect fill = Device.RuntimePlatform == Device.iOS ? Aspect.AspectFit : Aspect.AspectFit;
+            Aspect fit = Device.RuntimePlatform == Device.iOS ? Aspect.AspectFit : Aspect.AspectFit;
 
             Image intro1_1 = new Image { Source = "intro_1", 
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                VerticalOptions = LayoutOptions.FillAndExpand, Aspect = fill
+                VerticalOptions = LayoutOptions.FillAndExpand, Aspect = fit
             };
             Image intro1_2 = new Image { Source = "intro_2", 
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                VerticalOptions = LayoutOptions.FillAndExpand, Aspect = fill
+                VerticalOptions = LayoutOptions.FillAndExpand, Aspect = fit
             };
             Image intro1_3 = new Image { Source = "intro_3", 
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                VerticalOptions = LayoutOptions.FillAndExpand, Aspect = fill
+                VerticalOptions = LayoutOptions.FillAndExpand, Aspect = fit
             };
 
             AbsoluteLayout.SetLayoutBounds(sl1, new Rectangle(0, 0, 1, 1));
