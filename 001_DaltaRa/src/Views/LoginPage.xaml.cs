@@ -50,12 +50,12 @@ namespace DaltaRa.Views
 
                 HttpClient client = new HttpClient();
 
-                JObject vdt = new JObject();
-                vdt.Add("correo", Rut_Text.Text);
-                vdt.Add("idEmpresa", StaticData.ID_EMPRESA);
-                vdt.Add("nombreApp", StaticData.NOMBE_APP);
+                JObject body = new JObject();
+                body.Add("correo", Rut_Text.Text);
+                body.Add("idEmpresa", StaticData.ID_EMPRESA);
+                body.Add("nombreApp", StaticData.NOMBE_APP);
                 HttpResponseMessage response = await client.PostAsync(StaticData.LOGIN_API + "EnviarCodigo",
-                    new StringContent(vdt.ToString(), Encoding.UTF8, "application/json"));
+                    new StringContent(body.ToString(), Encoding.UTF8, "application/json"));
 
                 ProgressDialog.IsVisible = false;
                 if (response.StatusCode == HttpStatusCode.OK)
@@ -86,20 +86,20 @@ namespace DaltaRa.Views
                 if (result.respuestaOk)
                 {
                     HttpClient client = new HttpClient();
-                    JObject vdt = new JObject();
+                    JObject body = new JObject();
                     client.DefaultRequestHeaders.Add("apiKey", StaticData.API_KEY);
-                    vdt.Add("Rut", result.rut);
-                    vdt.Add("IdEmpresa", StaticData.ID_EMPRESA);
+                    body.Add("Rut", result.rut);
+                    body.Add("IdEmpresa", StaticData.ID_EMPRESA);
                     ProgressDialog.IsVisible = true;
                     HttpResponseMessage response = await client.PostAsync(StaticData.LOGIN_RUT_URL,
-                    new StringContent(vdt.ToString(), Encoding.UTF8, "application/json"));
+                    new StringContent(body.ToString(), Encoding.UTF8, "application/json"));
 
                     ProgressDialog.IsVisible = false;
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
-                        var result2 = await response.Content.ReadAsStringAsync();
+                        var loginJson = await response.Content.ReadAsStringAsync();
 
-                        RespuestaLoginClass answer = JsonConvert.DeserializeObject<RespuestaLoginClass>(result2, StaticData.JSON_SETTINGS);
+                        RespuestaLoginClass answer = JsonConvert.DeserializeObject<RespuestaLoginClass>(loginJson, StaticData.JSON_SETTINGS);
 
                         FileManager.WriteInfoUsuario(JsonConvert.SerializeObject(answer));
 
@@ -158,13 +158,13 @@ namespace DaltaRa.Views
 
                 HttpClient client = new HttpClient();
 
-                JObject vdt = new JObject();
-                vdt.Add("correo", Rut_Text.Text);
-                vdt.Add("idEmpresa", StaticData.ID_EMPRESA);
-                vdt.Add("codigo", CodigoText.Text);
-                vdt.Add("nombreApp", StaticData.NOMBE_APP);
+                JObject body = new JObject();
+                body.Add("correo", Rut_Text.Text);
+                body.Add("idEmpresa", StaticData.ID_EMPRESA);
+                body.Add("codigo", CodigoText.Text);
+                body.Add("nombreApp", StaticData.NOMBE_APP);
                 HttpResponseMessage response = await client.PostAsync(StaticData.LOGIN_API + "CodeValidatorLogin",
-                    new StringContent(vdt.ToString(), Encoding.UTF8, "application/json"));
+                    new StringContent(body.ToString(), Encoding.UTF8, "application/json"));
 
                 ProgressDialog.IsVisible = false;
                 if (response.StatusCode == HttpStatusCode.OK)
@@ -253,12 +253,10 @@ namespace DaltaRa.Views
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var result2 = await response.Content.ReadAsStringAsync();
-                JObject json = JObject.Parse(result2);
-                string json2 = json.GetValue("data").ToString();
-                Structure.Portada p = JsonConvert.DeserializeObject<Structure.Portada>(json2, StaticData.JSON_SETTINGS);
-
-                return p;
+                var result = await response.Content.ReadAsStringAsync();
+                JObject json = JObject.Parse(result);
+                string data = json.GetValue("data").ToString();
+                return JsonConvert.DeserializeObject<Structure.Portada>(data, StaticData.JSON_SETTINGS);
             }
             else
             {
