@@ -28,7 +28,6 @@ namespace DaltaRa.Views
             BackgroundImageSource = "backimage";
             Title = contenido.titulo;
             pdfViewer.Toolbar.Enabled = false;
-            esPdf = esPdf;
             pdfViewer.IsVisible = true;
 
             AddSourceToPdf(url);
