@@ -109,13 +109,13 @@ namespace DaltaRa.Views
 
 
 		private async Task<ObservableCollection<Contenido>> GetContenidosAsync() {
-			RespuestaServer respuestaServerServer = await ServerClient.OperarMetodoGet(StaticData.API_URL + "ContenidosPorPagina/Mobile/Empresa/" + usuario.loginUserInfo.idEmpresa + "/TipoContenido/1" + "/NumeroPagina/" + numeroPagina);
+			RespuestaServer respuesta = await ServerClient.OperarMetodoGet(StaticData.API_URL + "ContenidosPorPagina/Mobile/Empresa/" + usuario.loginUserInfo.idEmpresa + "/TipoContenido/1" + "/NumeroPagina/" + numeroPagina);
 
 			ProgressDialog.IsVisible = false;
 			Indicator2.IsVisible = false;
-			if (respuestaServerServer.statusCode == HttpStatusCode.OK)
+			if (respuesta.statusCode == HttpStatusCode.OK)
 			{
-				JObject data = JObject.Parse(respuestaServerServer.respuesta);
+				JObject data = JObject.Parse(respuesta.respuesta);
 				var pagination = JsonConvert.DeserializeObject<PaginacionClass>(data.GetValue("pagination").ToString(), StaticData.JSON_SETTINGS);
 				cantidadPaginas = pagination.pageTotal;
 				numeroPagina = pagination.pageNumber;
@@ -193,7 +193,7 @@ namespace DaltaRa.Views
 							item.cantidadLikes = item.cantidadLikes + 1;
 						}
 						item.usuarioLike = !item.usuarioLike;
-						MessagingCenter.Send(this, "RefrescarContenido", (Contenido)item);
+						MessagingCenter.Send(this, "RefrescarContenido", item);
 					}
 					
 				}
