@@ -127,15 +127,14 @@ namespace DaltaRa.Views
         private async Task<Contenido> GetContenidoAsync()
         {
             ProgressDialog.IsVisible = true;
-            RespuestaServer server = await ServerClient.OperarMetodoGet(StaticValues.StaticData.API_URL + $"Contenidos/Mobile/" + paginaId);
+            RespuestaServer respuesta = await ServerClient.OperarMetodoGet(StaticValues.StaticData.API_URL + "Contenidos/Mobile/" + paginaId);
             ProgressDialog.IsVisible = false;
 
-            if (server.statusCode == HttpStatusCode.OK)
+            if (respuesta.statusCode == HttpStatusCode.OK)
             {
-                JObject json = JObject.Parse(server.respuesta);
-                object data = json.GetValue("data");
+                JObject json = JObject.Parse(respuesta.respuesta);
 
-                return JsonConvert.DeserializeObject<Contenido>(data.ToString(), StaticValues.StaticData.JSON_SETTINGS);
+                return JsonConvert.DeserializeObject<Contenido>(json.GetValue("data").ToString(), StaticValues.StaticData.JSON_SETTINGS);
             }
             else
             {
