@@ -49,8 +49,8 @@ namespace DaltaRa.Views
                     {
                         using (HttpClient httpClient = new HttpClient())
                         {
-                            var stream = await httpClient.GetByteArrayAsync(usuario.loginUserInfo.foto);
-                            RoundToolbarItem item = DependencyService.Get<ISaveAndLoad>().setToolBarItem(stream);
+                            var imageBytes = await httpClient.GetByteArrayAsync(usuario.loginUserInfo.foto);
+                            RoundToolbarItem item = DependencyService.Get<ISaveAndLoad>().setToolBarItem(imageBytes);
                             userIcon.IconImageSource = item.IconImageSource;
                         }
                     }
@@ -93,8 +93,7 @@ namespace DaltaRa.Views
             ProgressDialog.IsVisible = false;
             if (respuestaServer.statusCode == System.Net.HttpStatusCode.OK)
             {
-                var r = respuestaServer.respuesta;
-                var json = JObject.Parse(r);
+                var json = JObject.Parse(respuestaServer.respuesta);
 
                 return JsonConvert.DeserializeObject<List<Widget>>(json.GetValue("data").ToString(), StaticData.JSON_SETTINGS);
             }
