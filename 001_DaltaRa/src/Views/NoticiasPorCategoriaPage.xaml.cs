@@ -87,8 +87,7 @@ namespace DaltaRa.Views
                 PaginacionClass paginationData = JsonConvert.DeserializeObject<PaginacionClass>(json.GetValue("pagination").ToString(), StaticValues.StaticData.JSON_SETTINGS);
                 cantidadPaginas = paginationData.pageTotal;
                 numeroPagina = paginationData.pageNumber;
-                var contenidosCarga = JsonConvert.DeserializeObject<ObservableCollection<Contenido>>(json.GetValue("data").ToString(), StaticValues.StaticData.JSON_SETTINGS);
-                return contenidosCarga;               
+                return JsonConvert.DeserializeObject<ObservableCollection<Contenido>>(json.GetValue("data").ToString(), StaticValues.StaticData.JSON_SETTINGS);
             }
             else
             {

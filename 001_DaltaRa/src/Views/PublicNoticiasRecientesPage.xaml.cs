@@ -154,9 +154,7 @@ namespace DaltaRa.Views
             if (respuesta.statusCode == HttpStatusCode.OK)
             {
                 string data = JObject.Parse(respuesta.respuesta).GetValue("data").ToString();
-                List<Contenido> noticias = JsonConvert.DeserializeObject<List<Contenido>>(data, StaticData.JSON_SETTINGS);
-
-                return noticias;
+                return JsonConvert.DeserializeObject<List<Contenido>>(data, StaticData.JSON_SETTINGS);
             }
 
             return null;
