@@ -60,8 +60,8 @@ namespace DaltaRa.Views
         {
             try
             {
-                string stateValue = identityService.CreateAuthorizationRequest();
-                var result = await DependencyService.Get<ISaveAndLoad>().GetWebAuth().AuthenticateAsync(new Uri(stateValue), new Uri(Constants.RedirectUri));
+                string authorizeUrl = identityService.CreateAuthorizationRequest();
+                var result = await DependencyService.Get<ISaveAndLoad>().GetWebAuth().AuthenticateAsync(new Uri(authorizeUrl), new Uri(Constants.RedirectUri));
 
                 if (!string.IsNullOrEmpty(result.Properties["run"].ToString()) && !string.IsNullOrEmpty(result.Properties["access_token"].ToString()))
                 {
