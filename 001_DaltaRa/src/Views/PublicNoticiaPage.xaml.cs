@@ -234,8 +234,8 @@ namespace DaltaRa.Views
 
             if (respuesta.statusCode == HttpStatusCode.OK)
             {
-                JObject o = JObject.Parse(respuesta.respuesta);
-                return Newtonsoft.Json.JsonConvert.DeserializeObject<Contenido>(o.GetValue("data").ToString(), StaticData.JSON_SETTINGS);
+                JObject json = JObject.Parse(respuesta.respuesta);
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<Contenido>(json.GetValue("data").ToString(), StaticData.JSON_SETTINGS);
             }
 
             return null;
