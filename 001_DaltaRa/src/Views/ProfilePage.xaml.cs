@@ -172,17 +172,17 @@ namespace DaltaRa.Views
                     using var stream = file.GetStream();
                     string path = file.Path;
                     using FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
-                    byte[] data2 = new byte[fs.Length];
-                    fs.Read(data2, 0, System.Convert.ToInt32(fs.Length));
-                    if (data2.Length > 5000000)
+                    byte[] fileBytes = new byte[fs.Length];
+                    fs.Read(fileBytes, 0, System.Convert.ToInt32(fs.Length));
+                    if (fileBytes.Length > 5000000)
                     {
-                        data2 = DependencyService.Get<IMediaService>().ResizeImage(data2, 1000, 1000);
+                        fileBytes = DependencyService.Get<IMediaService>().ResizeImage(fileBytes, 1000, 1000);
                     }
 
                     string[] Tramos = file.Path.Split('/');
 
-                    archivoEnMemoria = new ArchivoEnMemoria(file.Path, file.Path, data2, Tramos[Tramos.Length - 1]);
-                    MostrarImagen(data2);
+                    archivoEnMemoria = new ArchivoEnMemoria(file.Path, file.Path, fileBytes, Tramos[Tramos.Length - 1]);
+                    MostrarImagen(fileBytes);
                 }
             }
             catch (Exception ex)
@@ -196,21 +196,21 @@ namespace DaltaRa.Views
             try
             {
                 await CrossMedia.Current.Initialize();
-                var file2 = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
+                var file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
                 {
                     CustomPhotoSize = 30
                 });
 
-                if (file2 != null)
+                if (file != null)
                 {
-                    string filePath = file2.Path;
-                    using var stream = file2.GetStream();
+                    string filePath = file.Path;
+                    using var stream = file.GetStream();
                     MemoryStream memoryStream = new MemoryStream();
                     stream.CopyTo(memoryStream);
                     if (filePath.EndsWith("png") || filePath.EndsWith("jpg") || filePath.EndsWith("jpeg"))
                     {
-                        string[] Tramos = file2.Path.Split('/');
-                        archivoEnMemoria = new ArchivoEnMemoria(file2.AlbumPath, filePath, memoryStream.ToArray(), Tramos[Tramos.Length - 1]);
+                        string[] Tramos = file.Path.Split('/');
+                        archivoEnMemoria = new ArchivoEnMemoria(file.AlbumPath, filePath, memoryStream.ToArray(), Tramos[Tramos.Length - 1]);
                         MostrarImagen(memoryStream.ToArray());
                     }
                 }
