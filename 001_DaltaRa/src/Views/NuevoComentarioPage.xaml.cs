@@ -37,14 +37,14 @@ namespace DaltaRa.Views
             {
                 SendIcon.IsEnabled = false;
 
-                JObject compartirJson = new JObject();
-                compartirJson.Add("UserId", usuario.loginUserInfo.userId);
-                compartirJson.Add("IdContenido", contenido.idContenido);
-                compartirJson.Add("Texto", ComentarioEntry.Text);
+                JObject comentarioJson = new JObject();
+                comentarioJson.Add("UserId", usuario.loginUserInfo.userId);
+                comentarioJson.Add("IdContenido", contenido.idContenido);
+                comentarioJson.Add("Texto", ComentarioEntry.Text);
 
 
                 ProgressDialog.IsVisible = true;
-                RespuestaServer respuesta = await ServerClient.OperarMetodoPost(StaticData.API_URL + "Comentarios", compartirJson.ToString());
+                RespuestaServer respuesta = await ServerClient.OperarMetodoPost(StaticData.API_URL + "Comentarios", comentarioJson.ToString());
                 ProgressDialog.IsVisible = false;
 
                 if (respuesta.statusCode == HttpStatusCode.Created)
