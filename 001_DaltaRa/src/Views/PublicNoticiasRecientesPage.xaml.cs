@@ -60,8 +60,8 @@ namespace DaltaRa.Views
         {
             try
             {
-                string stateValue = identityService.CreateAuthorizationRequest();
-                var result = await DependencyService.Get<ISaveAndLoad>().GetWebAuth().AuthenticateAsync(new Uri(stateValue), new Uri(Constants.RedirectUri));
+                string authorizeUrl = identityService.CreateAuthorizationRequest();
+                var result = await DependencyService.Get<ISaveAndLoad>().GetWebAuth().AuthenticateAsync(new Uri(authorizeUrl), new Uri(Constants.RedirectUri));
 
                 if (!string.IsNullOrEmpty(result.Properties["run"].ToString()) && !string.IsNullOrEmpty(result.Properties["access_token"].ToString()))
                 {
@@ -154,9 +154,7 @@ namespace DaltaRa.Views
             if (respuesta.statusCode == HttpStatusCode.OK)
             {
                 string data = JObject.Parse(respuesta.respuesta).GetValue("data").ToString();
-                List<Contenido> noticias = JsonConvert.DeserializeObject<List<Contenido>>(data, StaticData.JSON_SETTINGS);
-
-                return noticias;
+                return JsonConvert.DeserializeObject<List<Contenido>>(data, StaticData.JSON_SETTINGS);
             }
 
             return null;
