@@ -1,5 +1,5 @@
 // The phone platform stand-in: the text screen's commands (tap, type, pick, back, tab, menu, refresh, swipe,
-// push, the alert answers), done as a finger would on the phone, through the Forms controllers.
+// push, pause, resume, the alert answers), done as a finger would on the phone, through the Forms controllers.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,6 +32,8 @@ namespace DaltaRa.Platform
                 case "refresh": return Refresh(screen);
                 case "swipe": return Swipe(arg, screen);
                 case "push": return Push(arg);
+                case "pause": return Pages.Pause();
+                case "resume": return Pages.Resume();
                 default: return "unknown command '" + verb + "' ";
             }
         }

@@ -1,5 +1,5 @@
 // The phone platform stand-in: which pages are on screen, their Appearing and Disappearing as a phone's
-// renderers send them, and the back button.
+// renderers send them, also when the app goes to the background and comes back, and the back button.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,8 +10,13 @@ namespace DaltaRa.Platform
     static class Pages
     {
         static List<Page> shown = new List<Page>();
+        static bool paused;
 
-        public static void Reset() => shown = new List<Page>();
+        public static void Reset()
+        {
+            shown = new List<Page>();
+            paused = false;
+        }
 
         /// <summary>The page on top: the last modal page, else the application's MainPage.</summary>
         public static Page Top
@@ -66,6 +71,7 @@ namespace DaltaRa.Platform
         /// <summary>Sends Disappearing to pages that left the screen and Appearing to pages that came onto it; true if any was sent.</summary>
         public static bool Update()
         {
+            if (paused) return false;   // in the background nothing appears until `resume`
             var now = OnScreen();
             if (now.SequenceEqual(shown)) return false;
             var before = shown;
@@ -91,6 +97,27 @@ namespace DaltaRa.Platform
             var done = new System.Threading.Tasks.TaskCompletionSource<bool>();
             Device.BeginInvokeOnMainThread(() => done.SetResult(true));
             e.Task = done.Task;
+        }
+
+        /// <summary>The Android head's pause: Disappearing to the pages on screen, then the app's sleep.</summary>
+        public static string Pause()
+        {
+            if (paused) return "the app is already in the background";
+            paused = true;
+            for (int i = shown.Count - 1; i >= 0; i--) Safely(shown[i].SendDisappearing);
+            shown = new List<Page>();
+            Safely(Application.Current.SendSleep);
+            return null;
+        }
+
+        /// <summary>The Android head's resume: the app's resume, then Appearing to the pages on screen.</summary>
+        public static string Resume()
+        {
+            if (!paused) return "the app is not in the background";
+            paused = false;
+            Safely(Application.Current.SendResume);
+            Update();
+            return null;
         }
 
         static void Safely(Action action)

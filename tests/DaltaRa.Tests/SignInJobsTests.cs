@@ -86,7 +86,10 @@ namespace DaltaRa.Tests
         {
             Start(userId: 101);
             Assert.Equal(CrossFirebasePushNotification.Current.Token, Store.User(101)["deviceToken"]?.ToString());
-            string screen = Do("push 20 4");
+            // Opened from the tray while the app is in the background: Android delivers it before the resume.
+            Do("pause");
+            Do("push 20 4");
+            string screen = Do("resume");
             Assert.Contains("NAV Portada > Noticia", screen);
             Assert.Contains("Semana de la vida sana", screen);
             Do("back");

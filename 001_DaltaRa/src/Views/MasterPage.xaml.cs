@@ -374,8 +374,9 @@ namespace DaltaRa.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // This page leaves the screen only when a sign-out replaces it; the next sign-in makes
-            // a new one, so its push handlers go with it.
+            // It also disappears while the app is in the background; its push handlers go only when
+            // a sign-out or an expired session puts another page in its place.
+            if (Application.Current.MainPage == this || Application.Current.MainPage == Parent) return;
             CrossFirebasePushNotification.Current.OnTokenRefresh -= OnTokenUpdated;
             MessagingCenter.Unsubscribe<App, Notificacion>(this, "NotificacionAbierta");
         }
