@@ -71,8 +71,7 @@ namespace DaltaRa.Platform
         /// <summary>Sends Disappearing to pages that left the screen and Appearing to pages that came onto it; true if any was sent.</summary>
         public static bool Update()
         {
-            if (paused) return false;   // in the background nothing appears until `resume`
-            var now = OnScreen();
+            var now = paused ? new List<Page>() : OnScreen();   // in the background no page is on screen
             if (now.SequenceEqual(shown)) return false;
             var before = shown;
             shown = now;
@@ -104,8 +103,7 @@ namespace DaltaRa.Platform
         {
             if (paused) return "the app is already in the background";
             paused = true;
-            for (int i = shown.Count - 1; i >= 0; i--) Safely(shown[i].SendDisappearing);
-            shown = new List<Page>();
+            Update();
             Safely(Application.Current.SendSleep);
             return null;
         }
